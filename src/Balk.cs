@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Balk : ObjectController
+{
+    void Start()
+    {
+
+    }
+}

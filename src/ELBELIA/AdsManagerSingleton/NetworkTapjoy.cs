@@ -1,0 +1,9 @@
+namespace ELBELIA.AdsManagerSingleton
+{
+	public class NetworkTapjoy : AdNetwork
+	{
+		public NetworkTapjoy()
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Placeholder with no native call; it always returns false.
+/// </summary>
+public class HMNativeReviewRequest {
+	public static bool RequestReview() {
+		bool ret = false;
+        return ret;
+	}
+}

@@ -1,0 +1,246 @@
+using System.Collections.Generic;
+using EasyButtons;
+using SimpleJSON;
+using UnityEngine;
+
+[System.Serializable]
+public class Section
+{
+    public int sectionIndex;
+    public int sectionHeight = 3;
+    public List<Dictionary<int, object>> sectionObjects = new List<Dictionary<int, object>>();
+
+    public List<Vector3> bulletPos = new List<Vector3>();
+    public float posY;
+    public List<ObjectController> activeObjects = new List<ObjectController>();
+    public Vector3 curBulletPos = Vector3.zero;
+
+    private JSONNode LvlNode;
+    private int mapWidth;
+    private int mapHeight;
+
+
+    private float GameScale = 1;
+
+
+
+    public Section(TextAsset asset)
+    {
+        LvlNode = JSON.Parse(asset.text);
+        mapWidth = LvlNode["layers"][0]["width"].AsInt;
+        mapHeight = (int) (LvlNode["layers"][0]["height"].AsInt * GameScale);
+        var floor = LvlNode["layers"][0]["data"];
+        var layer = LvlNode["layers"][1];
+        int sectionIndexLocal = int.Parse(asset.name.Split('_')[1]);
+
+
+        sectionHeight = mapHeight;
+        sectionIndex = sectionIndexLocal;
+
+        CreateFloor(floor);
+        CheckItems(layer);
+    }
+
+    private void CreateFloor(JSONNode floor)
+    {
+        int j = 0;
+        for (int y = 0; y < mapHeight; y++)
+        {
+            for (int x = 0; x < mapWidth; x++, j++)
+            {
+                int index = floor[mapWidth * y + x].AsInt;
+
+                //if end wall
+                if (index == 1)
+                {
+                    Dictionary<int, object> dic1 = new Dictionary<int, object>();
+                    dic1.Add(1, 1);
+                    dic1.Add(3, new Vector3(0, 20 * x + 10 * -y, 0));
+                    dic1.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    sectionObjects.Add(dic1);
+                }
+                else if (index == 6)
+                {
+                    //ширення
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(1, 13);
+                    dic.Add(3, new Vector3(0, 0, 45));
+                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    sectionObjects.Add(dic);
+                }
+                else if (index == 7)
+                {
+                    //ширення
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(1, 13);
+                    dic.Add(3, new Vector3(0, 0, -45));
+                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    sectionObjects.Add(dic);
+                }
+                else if (index == 5)
+                {
+                    //ширення
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(1, 13);
+                    dic.Add(3, new Vector3(0, 0, 0));
+                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    sectionObjects.Add(dic);
+                }
+                else if (index == 3)
+                {
+                    //GameOver
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(1, 15);
+                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 4));
+                    dic.Add(3, new Vector3(0, 0, 0));
+                    sectionObjects.Add(dic);
+                }
+                else if (index == 21)
+                {
+                    //Вбиває
+                    Dictionary<int, object> dic2 = new Dictionary<int, object>();
+                    dic2.Add(1, 14);
+                    dic2.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
+                    dic2.Add(3, new Vector3(0, 0, 0));
+                    sectionObjects.Add(dic2);
+                }
+                else if (index == 23)
+                {
+                    bulletPos.Add(new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
+                }
+            }
+        }
+    }
+
+    private void CheckItems(JSONNode layer)
+    {
+        var Objects = layer["objects"].AsArray;
+        for (int i = 0; i < Objects.Count; i++)
+        {
+            var type = (string) Objects[i]["name"];
+            float x_ = Objects[i]["x"].AsFloat / 32 * GameScale;
+            float y_ = Objects[i]["y"].AsFloat / 32 * GameScale;
+
+            switch (type)
+            {
+                case "Rotator2":
+                    //Ствол
+                    if (Objects[i]["properties"]["Distance"].AsInt == 2)
+                    {
+                        //Верх
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 7);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(3, new Vector3(0, 0, 0));
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        sectionObjects.Add(dic);
+                    }
+                    else if (Objects[i]["properties"]["Distance"].AsInt == 3)
+                    {
+                        //Низ
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 8);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(3, new Vector3(0, 0, 0));
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        sectionObjects.Add(dic);
+                    }
+                    else if (Objects[i]["properties"]["Distance"].AsInt == 4)
+                    {
+                        //Низ
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 9);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(3, new Vector3(0, 0, 0));
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        sectionObjects.Add(dic);
+                    }
+
+                    break;
+                case "Rotator4":
+                    //Ствол
+                    if (Objects[i]["properties"]["Distance"].AsInt == 2)
+                    {
+                        //Верх
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 10);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(3, new Vector3(0, 0, 0));
+                        sectionObjects.Add(dic);
+                    }
+                    else if (Objects[i]["properties"]["Distance"].AsInt == 3)
+                    {
+                        //Низ
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 11);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(3, new Vector3(0, 0, 0));
+                        sectionObjects.Add(dic);
+                    }
+                    else if (Objects[i]["properties"]["Distance"].AsInt == 4)
+                    {
+                        //Верх
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 12);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(3, new Vector3(0, 0, 0));
+                        sectionObjects.Add(dic);
+                    }
+
+                    break;
+                case "Balka1":
+                    if (Objects[i]["properties"]["Distance"].AsInt == 2)
+                    {
+                        //Balka
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 4);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(3, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
+                        dic.Add(6, Objects[i]["properties"]["Distance"].AsFloat);
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(5, Objects[i]["properties"]["Sleep"].AsFloat);
+                        sectionObjects.Add(dic);
+                    }
+                    else if (Objects[i]["properties"]["Distance"].AsInt == 3)
+                    {
+                        //Balka
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 5);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(3, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
+                        dic.Add(6, Objects[i]["properties"]["Distance"].AsFloat);
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(5, Objects[i]["properties"]["Sleep"].AsFloat);
+                        sectionObjects.Add(dic);
+                    }
+                    else if (Objects[i]["properties"]["Distance"].AsInt == 4)
+                    {
+                        //Balka
+                        Dictionary<int, object> dic = new Dictionary<int, object>();
+                        dic.Add(1, 6);
+                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(3, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
+                        dic.Add(6, Objects[i]["properties"]["Distance"].AsFloat);
+                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(5, Objects[i]["properties"]["Sleep"].AsFloat);
+                        sectionObjects.Add(dic);
+                    }
+
+                    break;
+            }
+        }
+    }
+
+    public void DisactivateSection()
+    {
+        for (int i = 0; i < activeObjects.Count; i++)
+        {
+            activeObjects[i].TurnOff();
+        }
+
+        activeObjects = new List<ObjectController>();
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class SectionObject : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}
