@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using VoxelBusters.NativePlugins;
 using Facebook.Unity;
 using System;
+using ELBELIA;
 using ELBELIA.TimeManagerSingleton;
 using ELBELIA.AdsManagerSingleton;
 using Parse;
@@ -1003,7 +1004,7 @@ public class DataManager : MonoBehaviour
 
     public void AskRateUs ()
     {
-        NativeReviewRequest.RequestReview ();
+        HMNativeReviewRequest.RequestReview ();
     }
 
     void RunGameCenter ()

@@ -356,6 +356,19 @@ public class GameController : MonoBehaviour
         gState = GameState.Playing;
     }
 
+    // A tutorial tap shoots as a touch does.
+    public void TutorShoot()
+    {
+        Shoot();
+        touchTime = globalGameTime;
+    }
+
+    // The player's gun, whose body the tutorial watches.
+    public Gun PlayerGun
+    {
+        get { return mGun; }
+    }
+
     private void OnEnable()
     {
         // These are static events, which keep references to their handlers, so OnDisable removes
@@ -515,7 +528,7 @@ public class GameController : MonoBehaviour
     private void CreateGun()
     {
         // For test
-        if (gunType == Guns.GunType.undefined)
+        if (gunType == Guns.GunType.Undefined)
             gunType = (Guns.GunType)(dm.curSkin + 1);
 
         int forIndex = (int)gunType - 1;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using EasyButtons;
 using UnityEngine.EventSystems;
-using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
 

@@ -2,13 +2,9 @@
  * Registers itself as the rating-prompt delegate on Awake, always allows the prompt, and rewrites
  * the prompt message setting just before each display.
  */
-using InvokeCSV;
 using UnityEngine;
 using VoxelBusters.NativePlugins;
-using VoxelBusters.NativePlugins.Demo;
 using VoxelBusters.NativePlugins.NativeFeatureUsages.RateMyApp;
-using VoxelBusters.Utility;
-using VoxelBusters.DebugPRO;
 
 /// <summary>
 /// Demonstrates the usage of rate my app feature.

@@ -45,6 +45,18 @@ public class Rooms : ScriptableObject
         ApplyColorPreset(4);
     }
 
+    // The tutorial preset is the entry after the sceneSetups arena presets.
+    public void ColorTutorPreset()
+    {
+        ApplyColorPreset(sceneSetups);
+    }
+
+    // Back to the current arena's preset (curArenaIndex 1..5).
+    public void ColorReturnPreset()
+    {
+        ApplyColorPreset(DataManager.instance.curArenaIndex - 1);
+    }
+
     private void ApplyColorPreset(int index)
     {
         for (int i = 0; i < materialsWithShadow.Length; i++)

@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System;
 
-public class StringExt: MonoBehaviour
+public static class StringExt
 {
     public static long ToLong(string value)
     {
@@ -33,7 +33,7 @@ public class StringExt: MonoBehaviour
         return res * signOrDigit;
     }
 
-    public static int ToInt(string value)
+    public static int ToInt(this string value)
     {
         int res = 0;
         int signOrDigit = 0;
@@ -66,7 +66,7 @@ public class StringExt: MonoBehaviour
         return (byte)ToInt(value);
     }
 
-    public static float ToFloat(string value)
+    public static float ToFloat(this string value)
     {
         int fractionZerosCount = 0; //digit after ','
         float res = 0;
@@ -112,7 +112,7 @@ public class StringExt: MonoBehaviour
         return res * signOrDigit;
     }
 
-    public static Vector2 ToVector2(string value)
+    public static Vector2 ToVector2(this string value)
     {
         Vector2 res = Vector2.zero;
         string[] arrayValue = value.Split(',');

@@ -25,7 +25,7 @@ public class TutorController : MonoBehaviour
     {
         // The first tap is never counted, so level 0 needs 101 taps in all and later levels end on
         // the second tap.
-        if (DataManager.instance.curLevel == 0)
+        if (DataManager.instance.curLvl == 0)
         {
             maxTaps = 100;
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using EasyButtons;
-using UnityEngine.SocialPlatforms.GameCenter;
 using ELBELIA.AdsManagerSingleton;
 
 public class iPhoneXFix : MonoBehaviour {

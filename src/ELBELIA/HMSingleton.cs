@@ -7,7 +7,7 @@ namespace ELBELIA
     /// Lazy global instance: it reuses a T already in the scene, or else creates one that persists
     /// across scene loads.
     /// </summary>
-    public class HMSingleton<T> : MonoBehaviour where T : MonoBehaviour
+    public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         private static T _instance;
         private static object _lock = new object();

@@ -1,0 +1,6 @@
+public enum Graph
+{
+	Pow,
+	Sqrt,
+	Circle
+}
