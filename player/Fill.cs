@@ -88,7 +88,7 @@ namespace Player
             if (type == typeof(Texture) || type == typeof(Texture2D))
                 return new Texture2D(4, 4) { name = name };
             if (type == typeof(AudioClip))
-                return new AudioClip { name = name };
+                return AudioClip.Create(name, 44100 * 60, 1, 44100, false);
             if (type == typeof(Mesh))
                 return new Mesh { name = name };
             if (typeof(ScriptableObject).IsAssignableFrom(type))

@@ -11,7 +11,6 @@ public class UIGameController : MonoBehaviour
     [SerializeField] private Text bulletsText;
     [SerializeField] private Text coinsText;
     [SerializeField] private Text scoreText;
-    [SerializeField] private Text levelText;
 
     [Header("Modes")]
     [SerializeField] private GameObject endlessNode;
@@ -62,7 +61,6 @@ public class UIGameController : MonoBehaviour
         endlessNode.SetActive(endless);
         levelsNode.SetActive(!endless);
         scoreText.text = "0";
-        levelText.text = "LEVEL " + (DataManager.instance.curLvl + 1);
         for (int i = 0; i < stars.Length; i++)
             stars[i].color = starOffColor;
         closer.gameObject.SetActive(false);

@@ -57,13 +57,19 @@ namespace Parse
 
         internal static string NewId() { return Guid.NewGuid().ToString("N").Substring(0, 10); }
 
+        // Like a network call, the work is done and the task completes at the end of the next frame.
         internal static Task<T> Run<T>(Func<T> work)
         {
-            try { return Task.FromResult(work()); }
-            catch (Exception e)
+            var done = new TaskCompletionSource<T>();
+            Action<float> tick = null;
+            tick = dt =>
             {
-                return Task.FromException<T>(e as ParseException ?? new ParseException(ParseException.ErrorCode.OtherCause, e.Message));
-            }
+                EngineLoop.LateTick -= tick;
+                try { done.SetResult(work()); }
+                catch (Exception e) { done.SetException(e as ParseException ?? new ParseException(ParseException.ErrorCode.OtherCause, e.Message)); }
+            };
+            EngineLoop.LateTick += tick;
+            return done.Task;
         }
 
         internal static T As<T>(object value)

@@ -304,8 +304,10 @@ namespace UnityEngine
                 if (!more)
                 {
                     co.stack.Pop();
-                    if (co.stack.Count == 0) co.Stop();
-                    continue;
+                    if (co.stack.Count > 0) continue;
+                    co.Stop();
+                    foreach (Coroutine w in routines.ToArray()) if (!w.done && w.wait == co) Step(w);
+                    return;
                 }
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }

@@ -15,27 +15,26 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop, mute;
         public float time;
         bool playing, paused;
 
         public bool isPlaying { get { return playing && !paused; } }
 
-        public void Play() { time = 0; playing = clip != null; paused = false; }
+        public void Play() { if (playing) time = 0; playing = clip != null; paused = false; }
         public void Stop() { time = 0; playing = paused = false; }
         public void Pause() { paused = true; }
         public void UnPause() { paused = false; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 
-        private void Awake() { if (playOnAwake) Play(); }
-
         private void Update()
         {
             if (!isPlaying) return;
+            float length = clip != null ? clip.length : 0;
             time += Time.unscaledDeltaTime * pitch;
-            if (time < clip.length) return;
-            if (loop && clip.length > 0) time %= clip.length;
-            else Stop();
+            if (time < length) return;
+            if (!loop) Stop();
+            else if (length > 0) time %= length;
         }
     }
 }
