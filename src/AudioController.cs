@@ -93,7 +93,7 @@ public class AudioController : MonoBehaviour
     public void PlayBuyBtn() { PlaySound(buyBtn); }
     public void PlayPickUPCoin() { PlaySound(pickUpCoin); }
     public void PlayPickUPBullets() { PlaySound(pickUpBullets); }
-    public void PlayPickUPStar(int star) { PlaySound(pickUpStar[Mathf.Clamp(star, 1, pickUpStar.Length) - 1]); }
+    public void PlayPickUPStar(int star) { PlaySound(pickUpStar[star - 1]); }
     public void PlayShoot(int gun) { PlaySound(shoot[gun]); }
     public void PlayEmpty() { PlaySound(empty); }
     public void PlayContact() { PlaySound(contact); }

@@ -16,15 +16,15 @@ public class UIGameController : MonoBehaviour
     [SerializeField] private GameObject endlessNode;
     [SerializeField] private GameObject levelsNode;
     [SerializeField] private Image[] stars;
-    [SerializeField] private Color starOffColor;
-    [SerializeField] private Color starOnColor;
+    [SerializeField] private Color starOffColor = new Color(1, 1, 1, 0.3f);
+    [SerializeField] private Color starOnColor = Color.white;
 
     [Header("Tutorial")]
     [SerializeField] private TutorController tutor;
 
     [Header("Closer")]
     [SerializeField] private Image closer;
-    [SerializeField] private Color closerColor;
+    [SerializeField] private Color closerColor = new Color(0, 0, 0, 0.6f);
 
     private void Awake()
     {
@@ -49,8 +49,6 @@ public class UIGameController : MonoBehaviour
     // index is the number of stars picked before this one.
     public void UpdateStar(int index)
     {
-        if (index >= stars.Length)
-            return;
         stars[index].color = starOnColor;
         stars[index].transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
         stars[index].transform.DOScale(1f, 0.3f).SetEase(Ease.OutBack);
