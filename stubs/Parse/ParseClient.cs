@@ -57,14 +57,21 @@ namespace Parse
 
         internal static string NewId() { return Guid.NewGuid().ToString("N").Substring(0, 10); }
 
-        // Like a network call, the work is done and the task completes at the end of the next frame.
+        static int session;
+
+        static ParseClient() { EngineLoop.Resetting += () => session++; }
+
+        // Like a network call, the work is done and the task completes at the end of the next frame
+        // of the same application run.
         internal static Task<T> Run<T>(Func<T> work)
         {
             var done = new TaskCompletionSource<T>();
+            int started = session;
             Action<float> tick = null;
             tick = dt =>
             {
                 EngineLoop.LateTick -= tick;
+                if (started != session) return;
                 try { done.SetResult(work()); }
                 catch (Exception e) { done.SetException(e as ParseException ?? new ParseException(ParseException.ErrorCode.OtherCause, e.Message)); }
             };
