@@ -109,17 +109,26 @@ namespace Player
             gun.gameObject.SendMessage("OnTriggerEnter", collider);
         }
 
-        // An active object whose name starts with `name` (case aside), the nearest to `near` if given.
+        // An active object whose name starts with `name` (case aside), the nearest to `near` if given; objects
+        // named exactly so (or their clones) come before others that merely start so (Coin before coinsText).
         public static GameObject Find(string name, Vector3? near)
         {
             GameObject found = UnityEngine.Object.FindObjectsOfType<Transform>()
                 .Select(t => t.gameObject)
                 .Where(g => g.name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
-                .OrderBy(g => near.HasValue ? (g.transform.position - near.Value).magnitude : 0f)
+                .OrderBy(g => g.name.Equals(name, StringComparison.OrdinalIgnoreCase) || g.name.StartsWith(name + "(", StringComparison.OrdinalIgnoreCase) ? 0 : 1)
+                .ThenBy(g => near.HasValue ? (g.transform.position - near.Value).magnitude : 0f)
                 .FirstOrDefault();
             if (found == null)
                 throw new InvalidOperationException("no active object named " + name);
             return found;
+        }
+
+        // A UI element slid out of the canvas (a panel moved away by position) is not on the screen.
+        static bool OnScreen(Component c)
+        {
+            Vector3 p = c.transform.position;
+            return Mathf.Abs(p.x) < UnityEngine.Screen.width && Mathf.Abs(p.y) < UnityEngine.Screen.height;
         }
 
         // The look at the screen: the scene, its active texts, buttons and the values a player sees.
@@ -127,10 +136,11 @@ namespace Player
         {
             var lines = new List<string> { "scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name };
             foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
-                if (t.enabled && !string.IsNullOrEmpty(t.text))
+                if (t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t))
                     lines.Add("text " + t.name + ": " + t.text);
             foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>())
-                lines.Add("button " + b.name + (b.interactable ? "" : " (disabled)"));
+                if (OnScreen(b))
+                    lines.Add("button " + b.name + (b.interactable ? "" : " (disabled)"));
             DataManager dm = (DataManager)UnityEngine.Object.FindObjectOfType(typeof(DataManager));
             if (dm != null)
                 lines.Add(string.Format(Inv, "coins {0}  best {1}  score {2}", dm.curCoins, dm.bestScore, dm.curScore));

@@ -77,6 +77,8 @@ namespace Player
                     return UnityEngine.Object.FindObjectOfType(type);
                 GameObject child = Child(owner, name);
                 Component c = child.AddComponent(type);
+                if (c is Renderer renderer)
+                    renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 if (c is MonoBehaviour && type.Assembly == Game)
                     Tree(child);
                 return c;

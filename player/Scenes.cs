@@ -39,6 +39,9 @@ namespace Player
             GameObject parse = Root("ParseManager", typeof(ParseManager));
             GameObject iap = Root("InAppManager", typeof(InAppVerifier), typeof(InAppManager));
             GameObject audio = Root("AudioController", typeof(AudioController));
+            AudioSource music = Add<AudioSource>(audio, "musicSource");
+            music.loop = true;
+            Assets.Set(audio.GetComponent<AudioController>(), "musicSource", music);
             GameObject canvas = Root("SplashCanvas", typeof(RectTransform), typeof(SplashController));
             Assets.Set(canvas.GetComponent<SplashController>(), "toColor", Color.white);
             Assets.Set(canvas.GetComponent<SplashController>(), "fromColor", new Color(1, 1, 1, 0));
@@ -49,8 +52,24 @@ namespace Player
         static void Start()
         {
             GameObject canvas = Root("StartCanvas", typeof(RectTransform), typeof(StartCanvasController));
-            GameObject lvls = Root("LevelList", typeof(RectTransform));
+            StartMenu(canvas.GetComponent<StartCanvasController>());
+            // The best-score cap is hidden until a run ends with a new best score.
+            GameObject bestScoreCap = Fill.Child(canvas, "bestScoreCap");
+            bestScoreCap.SetActive(false);
+            Assets.Set(canvas.GetComponent<StartCanvasController>(), "bestScoreCap", bestScoreCap);
+            // The main screen's Facebook connect button (hidden while logged in).
+            Assets.Set(canvas.GetComponent<StartCanvasController>(), "fbBtnNode", Add<UnityEngine.UI.Button>(canvas, "fbBtnNode").gameObject);
+            // The level list: lvlsNode holds the scroll view, whose content (rows of 5 buttons) holds one
+            // LevelUI per map.
+            GameObject lvlsNode = Fill.Child(canvas, "lvlsNode");
+            var lvlsScroll = Add<UnityEngine.UI.ScrollRect>(lvlsNode, "lvlsScroll");
+            ((RectTransform)lvlsScroll.transform).sizeDelta = new Vector2(1080, 1465);
+            GameObject lvls = Fill.Child(lvlsScroll.gameObject, "LevelList");
+            lvlsScroll.content = (RectTransform)lvls.transform;
+            Assets.Set(canvas.GetComponent<StartCanvasController>(), "lvlsNode", lvlsNode);
+            Assets.Set(canvas.GetComponent<StartCanvasController>(), "lvlsScroll", lvlsScroll);
             var levelUIs = new LevelUI[Assets.Shared<Maps>().Lvls.Length];
+            lvlsScroll.content.sizeDelta = new Vector2(1080, Mathf.Ceil(levelUIs.Length / 5f) * 256);
             for (int i = 0; i < levelUIs.Length; i++)
             {
                 levelUIs[i] = Add<LevelUI>(lvls, "Level_" + (i + 1));
@@ -66,8 +85,59 @@ namespace Player
             GameObject anim = Root("UIAnim", typeof(UIAnimController));
             GameObject buttons = Root("UIButtonManager", typeof(UIButtonManager));
             GameObject fix = Root("iPhoneXFix", typeof(RectTransform), typeof(iPhoneXFix));
+            // iPhoneXFix moves the menu's bottom bar, 150 px higher over a bottom banner (layouts saved in the editor).
+            Type fixEntry = typeof(iPhoneXFix).Assembly.GetType("iPhoneXFixObjects");
+            object bottomBar = Activator.CreateInstance(fixEntry, true);
+            RectTransform barRT = (RectTransform)Fill.Child(fix, "bottomBar", true).transform;
+            Assets.Set(bottomBar, "rt", barRT);
+            Array fixObjects = Array.CreateInstance(fixEntry, 1);
+            fixObjects.SetValue(bottomBar, 0);
+            Assets.Set(fix.GetComponent<iPhoneXFix>(), "objects", fixObjects);
+            fix.GetComponent<iPhoneXFix>().SaveForNormal();
+            fix.GetComponent<iPhoneXFix>().SaveFix();
+            barRT.anchoredPosition = new Vector2(0, 150);
+            fix.GetComponent<iPhoneXFix>().SaveForNormalWithBanner();
+            fix.GetComponent<iPhoneXFix>().SaveFixWithBanner();
+            barRT.anchoredPosition = Vector2.zero;
             GameObject events = Root("EventSystem", typeof(EventSystem));
-            Wire(canvas, lvls, carousel, gunUI, anim, buttons, fix, events);
+            Wire(canvas, carousel, gunUI, anim, buttons, fix, events);
+        }
+
+        // The menu's gun shop, gift button and settings, nested as the scene holds them: the gun texts and the
+        // buy / select / selected buttons in gunsNode, one button per gun in gunsBtnNode, the gift button in
+        // mainNode with its countdown under giftWaitNode, the settings buttons (closed at start) with their icons.
+        static void StartMenu(StartCanvasController scc)
+        {
+            GameObject canvas = scc.gameObject;
+            GameObject main = Fill.Child(canvas, "mainNode");
+            GameObject guns = Fill.Child(canvas, "gunsNode");
+            GameObject gunsBtn = Fill.Child(canvas, "gunsBtnNode");
+            Assets.Set(scc, "mainNode", main);
+            Assets.Set(scc, "gunsNode", guns);
+            Assets.Set(scc, "gunsBtnNode", gunsBtn);
+            foreach (string f in new[] { "gunName", "gunBullets", "gunBuyCostText" })
+                Assets.Set(scc, f, Add<UnityEngine.UI.Text>(guns, f));
+            foreach (string f in new[] { "buyBtn", "selectBtn", "selectedBtn" })
+                Assets.Set(scc, f, Add<UnityEngine.UI.Button>(guns, f).gameObject);
+            var refs = new GameObject[Fill.Lengths["gunsBtnRefs"]];
+            for (int i = 0; i < refs.Length; i++)
+                refs[i] = Add<UnityEngine.UI.Button>(gunsBtn, "gunsBtnRefs_" + i).gameObject;
+            Assets.Set(scc, "gunsBtnRefs", refs);
+            UnityEngine.UI.Button gift = Add<UnityEngine.UI.Button>(main, "giftBtnNode");
+            Assets.Set(scc, "giftBtnNode", gift.transform);
+            Assets.Set(scc, "giftBtnImg", gift.gameObject.AddComponent<UnityEngine.UI.Image>());
+            Assets.Set(scc, "giftReadyNode", Fill.Child(gift.gameObject, "giftReadyNode"));
+            GameObject giftWait = Fill.Child(gift.gameObject, "giftWaitNode");
+            Assets.Set(scc, "giftWaitNode", giftWait);
+            Assets.Set(scc, "giftTimeText", Add<UnityEngine.UI.Text>(giftWait, "giftTimeText"));
+            foreach (string node in new[] { "sound", "music", "notif", "fb", "rate", "how", "settingsCloser" })
+            {
+                GameObject button = Add<UnityEngine.UI.Button>(canvas, node == "settingsCloser" ? node : node + "Node").gameObject;
+                button.SetActive(false);
+                Assets.Set(scc, button.name, button);
+                if (node != "rate" && node != "how" && node != "settingsCloser")
+                    Assets.Set(scc, node + "Icon", Add<UnityEngine.UI.Image>(button, node + "Icon"));
+            }
         }
 
         // Game: the camera rig, the game controller and its panels.
@@ -83,8 +153,17 @@ namespace Player
             GameObject canvas = Root("GameCanvas", typeof(RectTransform), typeof(UIGameController));
             GameObject lg = Root("LevelGenerator", typeof(LevelGenerator));
             GameObject cont = Root("ContinuePanel", typeof(RectTransform), typeof(ContinueController));
+            // The continue panel waits left of the canvas until ContinueController slides it in (rt: the panel itself).
+            Assets.Set(cont.GetComponent<ContinueController>(), "rt", cont.transform);
+            ((RectTransform)cont.transform).anchoredPosition = new Vector2(-2500, 0);
             GameObject complete = Root("CompletePanel", typeof(RectTransform), typeof(CompleteController));
+            // The complete panel waits left of the canvas too, until a finished level slides it in.
+            Assets.Set(complete.GetComponent<CompleteController>(), "rt", complete.transform);
+            ((RectTransform)complete.transform).anchoredPosition = new Vector2(-2500, 0);
             GameObject tutor = Root("Tutor", typeof(RectTransform), typeof(TutorController));
+            UnityEngine.UI.Text tutorText = Add<UnityEngine.UI.Text>(tutor, "tutorText");
+            tutorText.text = "Tap to shoot";
+            Assets.Set(tutor.GetComponent<TutorController>(), "tutorText", tutorText.gameObject);
             GameObject gira = Root("GiraNotif", typeof(GiraNotif));
             GameObject shot = Root("ScreenShot", typeof(ScreenShotScript));
             Wire(rig, controller, canvas, lg, cont, complete, tutor, gira, shot);

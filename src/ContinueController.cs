@@ -129,7 +129,8 @@ public class ContinueController : MonoBehaviour
     {
         if (!TimeIsUP)
         {
-            if (dm.curCoins + curCoins >= dm.continueCost)
+            // continueCost is negative (Revive adds it to the coins): enough coins means at least its size.
+            if (dm.curCoins + curCoins >= -dm.continueCost)
             {
                 dm.LogEventWithParams(LogKeys.ContinueComplete, "COINS");
                 closerImage.DOKill(false);

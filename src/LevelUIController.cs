@@ -22,7 +22,7 @@ public class LevelUIController : MonoBehaviour {
             if (i == 0 && arr[i] < 0) {
                 lvls[i].ActivatedLvl();
             } else if (arr[i] < 0 && arr[i - 1] >= 0) {
-                if (i < arr.Count - 2) {
+                if (i < arr.Count - 1) {
                     if (arr[i + 1] >= 0) {
                         arr[i] = 0;
                         lvls[i].OpenedLvl(arr[i]);

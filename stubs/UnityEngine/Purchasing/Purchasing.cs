@@ -169,8 +169,10 @@ namespace UnityEngine.Purchasing
             product.transactionID = "test-" + id + "-" + (++transactions);
             product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + product.transactionID +
                 "\",\"Payload\":\"test-purchase:" + id + "\"}";
-            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
-                pending.Add(product);
+            // Pending from the moment it is delivered, so the listener may confirm it inside ProcessPurchase.
+            pending.Add(product);
+            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
+                pending.Remove(product);
         }
 
         public void ConfirmPendingPurchase(Product product)
