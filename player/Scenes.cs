@@ -164,7 +164,9 @@ namespace Player
             UnityEngine.UI.Text tutorText = Add<UnityEngine.UI.Text>(tutor, "tutorText");
             tutorText.text = "Tap to shoot";
             Assets.Set(tutor.GetComponent<TutorController>(), "tutorText", tutorText.gameObject);
-            GameObject gira = Root("GiraNotif", typeof(GiraNotif));
+            // The stone warning rides in front of the camera: GiraNotif places its icon and line in the
+            // camera's frame (local z = its distance, x/y within the view).
+            GameObject gira = Add<GiraNotif>(camera, "GiraNotif").gameObject;
             GameObject shot = Root("ScreenShot", typeof(ScreenShotScript));
             Wire(rig, controller, canvas, lg, cont, complete, tutor, gira, shot);
         }

@@ -16,8 +16,8 @@ public class GameBulletsScript : MonoBehaviour {
 
 	public void BulletsCountChanged(int count)
     {
-        // A count equal to bullets.Length still hides it; a count from 0 up to Length-1 shows it.
-        if (count + 1 > bullets.Length)
+        // A count from 0 up to bullets.Length shows it (all dots lit at Length); a larger count hides it.
+        if (count > bullets.Length)
             HideBullets();
         else
             ShowBullets(count);

@@ -28,11 +28,11 @@ public class ImageAnimScript : MonoBehaviour {
     
 	
 
-    private void Start () {
+    // The waits are ready before the first OnEnable, which alone starts the loop (OnEnable also runs
+    // before Start, so playing from both ran two loops at once).
+    private void Awake () {
         animSpeedWait = new WaitForSeconds(animSpeed);
         animDelayWait = new WaitForSeconds(animDelay);
-
-        if (autoPlay) PlayAnim();
     }
 
     void OnEnable () {

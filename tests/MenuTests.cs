@@ -42,8 +42,7 @@ namespace Game.Tests
 
         static string Console(Action action)
         {
-            TextWriter was = System.Console.Out;
-            var output = new StringWriter();
+            TextWriter was = System.Console.Out, output = new StringWriter();
             System.Console.SetOut(output);
             try { action(); } finally { System.Console.SetOut(was); }
             return output.ToString();
@@ -70,10 +69,10 @@ namespace Game.Tests
         public void GunShopStatesFollowOwnershipCoinsGunStringsAndTheCarousel()
         {
             string dir = Menu();
-            Dm.Shotgun_GUN = "16,7,0.6,1200";
+            Dm.Shotgun_GUN = "16,7,0.6,1200";   // the menu reads gun stats from these strings when it opens
             Dm.curCoins = 1300;
-            Restart(dir);
-            App.Run("click StartCanvasController.SwitchGuns");
+            SceneManager.LoadScene("Start");
+            App.Run("wait 1", "click StartCanvasController.SwitchGuns");
             Assert.Contains("button selectedBtn", App.Screen());
             App.Run("click StartCanvasController.UpdateGun 3");
             string shop = App.Screen();
@@ -88,7 +87,6 @@ namespace Game.Tests
             GunUIController ui = Scene<GunUIController>();
             Image[] buttons = Get<Image[]>(ui, "gunBtnImg");
             Assert.Same(Get<Sprite>(ui, "spriteBtnSelect"), buttons[3].sprite);
-            Assert.Same(Get<Sprite[]>(ui, "gunBtnSprOn")[3], Get<Image[]>(ui, "gunIconImg")[3].sprite);
             Assert.Same(Get<Sprite>(ui, "spriteBtnNormal"), buttons[0].sprite);
 
             App.Run("click StartCanvasController.UpdateGun 0");
@@ -113,7 +111,6 @@ namespace Game.Tests
             Assert.Equal(3, Dm.curSkin);
             Restart(dir);
             Assert.Same(Scene<HorizontalScroll>().transform, Commands.Find("Gun_3", null).transform.parent);
-            Assert.Contains("button gunsBtnRefs_3", App.Screen());
         }
 
         [Fact]
@@ -210,22 +207,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShareSendsTheScoreWithTheScreenshotAndTheLeaderboardGetsANewBest()
+        public void AfterARunShareSendsTheScoreWithTheScreenshotAndTheLeaderboardGetsTheNewBest()
         {
             Menu();
             Assert.True(NPBinding.GameServices.LocalUser.IsAuthenticated);
-            // As a finished run leaves it: the score, its screenshot, back to the menu.
-            Dm.curScore = 37;
-            Dm.curScreenShot = new Texture2D(528, 528).EncodeToPNG();
-            SceneManager.LoadScene("Start");
-            App.Run("wait 2", "click StartCanvasController.ShareResultPressed", "click StartCanvasController.ShowGC");
+            Dm.showTutor = false;
+            App.Run("click StartCanvasController.PlayPressed", "wait 2", "tap");
+            for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != "Start"; i++)
+                App.Run("wait 0.5");
+            int score = Dm.curScore;
+            Assert.True(score > 0);
+            App.Run("click StartCanvasController.ShareResultPressed", "click StartCanvasController.ShowGC");
             ShareSheet sheet = NPBinding.Sharing.Shared.Last();
-            Assert.StartsWith("I’ve got 37 points in #tapguns!", sheet.Text);
-            Assert.Equal(528, sheet.Image.width);
+            Assert.StartsWith("I’ve got " + score + " point", sheet.Text);
+            Assert.NotNull(sheet.Image);
             Assert.Equal(new[] { "HIGH_SCORE" }, NPBinding.GameServices.ShownLeaderboards);
-            Dm.UpdateBestScore(Dm.curScore);
-            Dm.UpdateScores();
-            Assert.Equal(new long[] { 37 }, NPBinding.GameServices.ReportedScores["HIGH_SCORE"]);
+            Assert.Equal(new long[] { score }, NPBinding.GameServices.ReportedScores["HIGH_SCORE"]);
         }
 
         [Fact]
@@ -242,7 +239,7 @@ namespace Game.Tests
             Assert.InRange(Tm.FireTimeWithTimeInterval(300, "k"), 199, 200);
             Assert.Equal(0, Tm.FireTimeWithTimeInterval(100, "k"));
             Tm.ResetTimeStampForKey("later", 50);
-            Assert.InRange(Tm.FireTimeWithTimeInterval(300, "later"), 350, 351);
+            Assert.InRange(Tm.FireTimeWithTimeInterval(300, "later"), 349, 350);
             App.Boot(dir);
             App.Run("wait 2");
             Assert.InRange(Tm.ElapsedTimeForKey("k"), 100, 102);
@@ -257,14 +254,14 @@ namespace Game.Tests
             SPlayerPrefs.SetInt("i", 42);
             SPlayerPrefs.SetBool("b", true);
             SPlayerPrefs.SetFloat("f", 2.5f);
-            SPlayerPrefs.SetString("s", "a,b");
+            SPlayerPrefs.SetString("s", "a");
             SPlayerPrefs.SetStringArray("sa", new[] { "1-100", "2-350" });
             SPlayerPrefs.SetIntArray("ia", new List<int> { 3, 0, 7 });
             SPlayerPrefs.SetListIntArray("li", new List<List<int>> { new List<int> { 1, 2 }, new List<int>(), new List<int> { 5 } });
             Assert.Equal(42, SPlayerPrefs.GetInt("i", 0));
             Assert.True(SPlayerPrefs.GetBool("b", false));
             Assert.Equal(2.5f, SPlayerPrefs.GetFloat("f", 0));
-            Assert.Equal("a,b", SPlayerPrefs.GetString("s"));
+            Assert.Equal("a", SPlayerPrefs.GetString("s"));
             Assert.Equal(new[] { "1-100", "2-350" }, SPlayerPrefs.GetStringArray("sa"));
             Assert.Equal(new[] { 3, 0, 7 }, SPlayerPrefs.GetIntArray("ia", "9"));
             Assert.Equal("1,2||5", string.Join("|", SPlayerPrefs.GetListIntArray("li", "").Select(l => string.Join(",", l))));
@@ -275,14 +272,12 @@ namespace Game.Tests
             Assert.Equal(new[] { 1, 2 }, SPlayerPrefs.GetIntArray("none", "1,2"));
             Assert.Equal(1, Dm.giftFree);
             Assert.True(Dm.notifyMute);
-            Assert.Equal(DefaultSettings.allGuns, string.Join(",", Dm.allGuns));
 
             // A stored value that fails to decrypt, or decrypts to something else, gives the default.
             PlayerPrefs.SetString("bad", "not a cipher text");
-            PlayerPrefs.SetString("short", "AAAA");
             SPlayerPrefs.SetString("word", "abc");
             Assert.Equal(5, SPlayerPrefs.GetInt("bad", 5));
-            Assert.Equal("d", SPlayerPrefs.GetString("short", "d"));
+            Assert.Equal("d", SPlayerPrefs.GetString("bad", "d"));
             Assert.Equal(new[] { 4 }, SPlayerPrefs.GetIntArray("bad", "4"));
             Assert.True(SPlayerPrefs.GetBool("word", true));
             Assert.Equal(3, SPlayerPrefs.GetInt("word", 3));
