@@ -54,7 +54,6 @@ namespace UnityEngine
         static readonly List<GameObject> deferred = new List<GameObject>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static int suspend;
-        static bool endOfFrame;
         static double fixedAcc;
 
         public static event Action<float> FixedStep;
@@ -108,9 +107,6 @@ namespace UnityEngine
             RunInvokes();
             Each("LateUpdate");
             Raise(LateTick, Time.deltaTime);
-            endOfFrame = true;
-            RunRoutines();
-            endOfFrame = false;
             foreach (Pending p in destroys.ToArray())
                 if (Time.timeD + Eps >= p.at) { destroys.Remove(p); DestroyNow(p.target); }
             SceneManager.FinishLoads();
@@ -312,20 +308,18 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.wait = y;
-                co.frame = y is WaitForEndOfFrame && !endOfFrame ? Time.frameCount - 1 : Time.frameCount;
+                co.frame = Time.frameCount;
                 if (y is WaitForSeconds s) co.until = Time.timeD + s.seconds;
-                if (y is WaitForSecondsRealtime r) co.until = Time.unscaledD + r.seconds;
                 return;
             }
         }
 
         static bool Ready(Coroutine co)
         {
-            if (Time.frameCount <= co.frame || (co.wait is WaitForEndOfFrame) != endOfFrame) return false;
+            if (Time.frameCount <= co.frame) return false;
             switch (co.wait)
             {
                 case WaitForSeconds _: return Time.timeD + Eps >= co.until;
-                case WaitForSecondsRealtime _: return Time.unscaledD + Eps >= co.until;
                 case CustomYieldInstruction c: return !c.keepWaiting;
                 case Coroutine c: return c.done;
                 case AsyncOperation a: return a.isDone;

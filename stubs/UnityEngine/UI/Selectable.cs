@@ -13,17 +13,7 @@ namespace UnityEngine.UI
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 
-        // Interactable unless this or a CanvasGroup on it or above it says no.
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && !group.interactable) return false;
-            }
-            return true;
-        }
+        public virtual bool IsInteractable() { return m_Interactable; }
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
