@@ -138,6 +138,25 @@ namespace Player
                 if (node != "rate" && node != "how" && node != "settingsCloser")
                     Assets.Set(scc, node + "Icon", Add<UnityEngine.UI.Image>(button, node + "Icon"));
             }
+            // The coin shop (closed at start): one button per pack with its amount and price, the no-ads offer.
+            GameObject shop = Fill.Child(canvas, "coinsShopNode");
+            shop.SetActive(false);
+            Assets.Set(scc, "coinsShopNode", shop);
+            Assets.Set(scc, "shopGroup", shop.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>());
+            Assets.Set(scc, "adsShopNode", Add<UnityEngine.UI.Button>(shop, "adsShopNode").gameObject);
+            int packs = Fill.Lengths["shopCoinsBtn"];
+            var packButtons = new Transform[packs];
+            var amounts = new UnityEngine.UI.Text[packs];
+            var prices = new UnityEngine.UI.Text[packs];
+            for (int i = 0; i < packs; i++)
+            {
+                packButtons[i] = Add<UnityEngine.UI.Button>(shop, "shopCoinsBtn_" + i).transform;
+                amounts[i] = Add<UnityEngine.UI.Text>(packButtons[i].gameObject, "shopCoinsText_" + i);
+                prices[i] = Add<UnityEngine.UI.Text>(packButtons[i].gameObject, "shopCoinsCostText_" + i);
+            }
+            Assets.Set(scc, "shopCoinsBtn", packButtons);
+            Assets.Set(scc, "shopCoinsText", amounts);
+            Assets.Set(scc, "shopCoinsCostText", prices);
         }
 
         // Game: the camera rig, the game controller and its panels.
