@@ -15,7 +15,7 @@ namespace Player
         // Array fields the code indexes, by field name, with the lengths the scenes give them.
         public static readonly Dictionary<string, int> Lengths = new Dictionary<string, int>
         {
-            { "shopCoinsBtn", 4 }, { "shopCoinsText", 4 }, { "shopCoinsCostText", 4 }, { "gunsBtnRefs", 12 },
+            { "shopCoinsBtn", 4 }, { "gunsBtnRefs", 12 },
             { "settingsIcons", 8 }, { "gunBtnImg", 12 }, { "gunIconImg", 12 }, { "gunBtnSprOn", 12 },
             { "gunBtnSprOff", 12 }, { "gunMats", 12 }, { "gunMesh", 12 }, { "gunPosY", 12 }, { "stars", 3 },
             { "pickUpStar", 3 }, { "shoot", 12 }, { "bolids", 8 }, { "shells", 4 }, { "bulletsFX", 3 },
