@@ -21,7 +21,7 @@ public class Bullet : ObjectController
 
     void Update()
     {
-        newRotationVec.y += speed;
+        newRotationVec.y += speed * Time.deltaTime * 60f;
         tr.localEulerAngles = newRotationVec;
     }
 }

@@ -237,7 +237,7 @@ public class ChestFreeOpener : MonoBehaviour {
 				gunChestMat.SetFloat ("_Fade", 1);
 				gunChestMat.DOFloat (0, "_Fade", 4);
                 // The skin is granted here, when the gift appears, before the player taps claim.
-                DataManager.instance.SetGunSkin(gI, sI, 1);
+                DataManager.instance.SetGunSkin(guns.guns [gI].globalIndex, sI, 1);
                 AddToNotif(gI, sI);
                 DataManager.instance.tempGunOpen = gI;
             }

@@ -180,7 +180,7 @@ public class ChestStarOpener : MonoBehaviour {
 				gunMF.transform.DORotate (new Vector3 (0, 360 * 5 + 25, 0), 4, RotateMode.LocalAxisAdd).SetEase (Ease.OutElastic, 1, 1);
 				gunChestMat.SetFloat ("_Fade", 1);
 				gunChestMat.DOFloat (0, "_Fade", 4);
-                DataManager.instance.SetGunSkin(gI, sI, 1);
+                DataManager.instance.SetGunSkin(guns.guns [gI].globalIndex, sI, 1);
                 AddToNotif(gI, sI);
                 DataManager.instance.tempGunOpen = gI;
             }

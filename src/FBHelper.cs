@@ -60,7 +60,7 @@ public class FBHelper : MonoBehaviour {
 
     private void Awake () {
         if (instance == null) instance = this;
-
+        else { Destroy (gameObject); return; }
 
         DontDestroyOnLoad (this.gameObject);
 

@@ -252,6 +252,7 @@ public class GameController : MonoBehaviour
     /// Keeps the stone loop alive; set on a life's first shot and cleared in GameOver.
     /// </summary>
     private bool stoneActive;
+    private Coroutine stoneThrower;
     private Jumper tempJumper;
     /// <summary>
     /// The first shot of each life removes the tutorial and starts stones; GameOver clears this, so
@@ -1182,6 +1183,7 @@ public class GameController : MonoBehaviour
             gUI.CloserAppear(0f);
 
         stoneActive = false;
+        if (stoneThrower != null) StopCoroutine(stoneThrower);
         firstTap = false;
     }
 
@@ -1411,12 +1413,12 @@ public class GameController : MonoBehaviour
             if (gType == GameType.Endless)
             {
                 stoneActive = true;
-                StartCoroutine(StoneThrowerCoroutine());
+                stoneThrower = StartCoroutine(StoneThrowerCoroutine());
             }
             else if (gType == GameType.Levels && lg.giraOnLevel)
             {
                 stoneActive = true;
-                StartCoroutine(StoneThrowerCoroutine());
+                stoneThrower = StartCoroutine(StoneThrowerCoroutine());
             }
         }
 

@@ -43,6 +43,7 @@ public class InAppManager : MonoBehaviour, IStoreListener
     void Awake()
     {
         if (instance == null) instance = this;
+        else { Destroy(gameObject); return; }
 
         DontDestroyOnLoad(this.gameObject);
     }

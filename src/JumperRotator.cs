@@ -15,7 +15,7 @@ public class JumperRotator : MonoBehaviour
 
     void Update()
     {
-        newRotationVec.x += speed;
+        newRotationVec.x += speed * Time.deltaTime * 60f;
         tr.localEulerAngles = newRotationVec;
     }
 }

@@ -30,7 +30,7 @@ public class LevelUIController : MonoBehaviour {
                         lvls[i].ActivatedLvl();
                     }
                 } else {
-                    lvls[i].OpenedLvl(arr[i]);
+                    lvls[i].ActivatedLvl();
                 }
             } else if (arr[i] >= 0) {
                 lvls[i].OpenedLvl(arr[i]);

@@ -50,7 +50,7 @@ public class Mover : ObjectController
             {
                 sleepTime -= Time.deltaTime;
             } else {
-                moverPos.x += speed * side / 10;
+                moverPos.x += speed * side / 10 * Time.deltaTime * 60f;
 
                 if (moverPos.x > range)
                 {

@@ -37,9 +37,9 @@ public class ObjRotator : MonoBehaviour
 
     void Update()
     {
-        newRotationVec.x += rotationVec.x * speed;
-        newRotationVec.y += rotationVec.y * speed;
-        newRotationVec.z += rotationVec.z * speed;
+        newRotationVec.x += rotationVec.x * speed * Time.deltaTime * 60f;
+        newRotationVec.y += rotationVec.y * speed * Time.deltaTime * 60f;
+        newRotationVec.z += rotationVec.z * speed * Time.deltaTime * 60f;
 
         newRotationVec.z = 0f;
 

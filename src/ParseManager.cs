@@ -81,6 +81,11 @@ public class ParseManager : MonoBehaviour
         {
             instance = this;
         }
+        else
+        {
+            Destroy(gameObject);
+            return;
+        }
 
         DontDestroyOnLoad(this.gameObject);
 
@@ -123,7 +128,7 @@ public class ParseManager : MonoBehaviour
         while (!_loggedAsAnon && !_loggedAsFB && !_tryingToLoginWithFB)
         {
             Log.Green("PM: Starting login async task");
-            var loginTask = ParseUser.LogInAsync(GetAnonUserName(), kParseAnonPass);
+            var loginTask = ParseUser.LogInAsync(GetAnonUserName(), GetAnonUserPass());
             while (!loginTask.IsCompleted) yield return null;
             Log.Green("PM: Ended login async task");
             if (loginTask != null && !loginTask.IsFaulted)
@@ -138,14 +143,14 @@ public class ParseManager : MonoBehaviour
                 ParseUser user = new ParseUser()
                 {
                     Username = GetAnonUserName(),
-                    Password = kParseAnonPass,
+                    Password = GetAnonUserPass(),
                 };
                 var signUpTask = user.SignUpAsync();
                 while (!signUpTask.IsCompleted) yield return null;
                 if (!signUpTask.IsFaulted)
                 {
                     Log.Green("PM: Signed up as Anonymous user");
-                    var loginTask2 = ParseUser.LogInAsync(GetAnonUserName(), kParseAnonPass);
+                    var loginTask2 = ParseUser.LogInAsync(GetAnonUserName(), GetAnonUserPass());
                     while (!loginTask2.IsCompleted) yield return null;
                     if (!loginTask2.IsFaulted)
                     {
@@ -464,7 +469,7 @@ public class ParseManager : MonoBehaviour
 
         while (!updated)
         {
-            obj.SaveAsync().ContinueWith(t =>
+            var saveTask = obj.SaveAsync().ContinueWith(t =>
             {
                 if (t.IsFaulted)
                 {
@@ -474,7 +479,8 @@ public class ParseManager : MonoBehaviour
                     updated = true;
                 }
             });
-
+            // The next try starts only once this save has ended.
+            yield return new WaitUntil(() => { return saveTask.IsCompleted; });
 
             if (!updated) yield return new WaitForSeconds(10);
         }
@@ -749,6 +755,13 @@ public class ParseManager : MonoBehaviour
         return DeviceUniqueIdentifier;
     }
 
+    // Each install makes its own random password for its anonymous user and keeps it on the device.
+    string GetAnonUserPass()
+    {
+        if (!SPlayerPrefs.HasKey(kParseAnonPassKey)) SPlayerPrefs.SetString(kParseAnonPassKey, Guid.NewGuid().ToString("N"));
+        return SPlayerPrefs.GetString(kParseAnonPassKey);
+    }
+
     string DeviceUniqueIdentifier;
     string DeviceModel;
 
@@ -776,7 +789,7 @@ public class ParseManager : MonoBehaviour
     const string kPayStatePaying = "Paying";
     const string kPayStateNotPaying = "NotPaying";
 
-    const string kParseAnonPass = "<anon-user-password>";
+    const string kParseAnonPassKey = "kpap";
 
     public const string kParseFBFriendsInfoUpdated = "ParseFBFriendsInfoUpdated";      // used to notify when frieds data has been updated from parse
 

@@ -303,7 +303,7 @@ public class RSettings
         }
         else if (sDefault.ContainsKey(key))
         {
-            v = float.Parse(sDefault[key]);
+            v = float.Parse(sDefault[key], System.Globalization.CultureInfo.InvariantCulture);
         }
         return RemoteSettings.GetFloat(key, v);
     }
@@ -318,7 +318,7 @@ public class RSettings
             string[] vals = str.Split(' ');
             if (!clampIndex && index >= vals.Length) return 0;
             index = Mathf.Clamp(index, 0, vals.Length - 1);
-            return float.Parse(vals[index]);
+            return float.Parse(vals[index], System.Globalization.CultureInfo.InvariantCulture);
         }
         else
         {
@@ -376,17 +376,18 @@ public class RSettings
         }
     }
     /// <summary>
-    /// Uses commas, unlike the space-separated indexed getters. Without a remote key it reads
-    /// iaDefault, which throws KeyNotFoundException for keys never registered there, and none are
-    /// registered in InitDefaults.
+    /// Uses commas, unlike the space-separated indexed getters. Without a remote key it reads the
+    /// string or int default registered in InitDefaults, else iaDefault, which throws
+    /// KeyNotFoundException for a key registered nowhere.
     /// </summary>
     public static int[] GetIntArray(string key)
     {
         if (!_initialized) InitDefaults();
 
-        if (RemoteSettings.HasKey(key))
+        string defaultVal = sDefault.ContainsKey(key) ? sDefault[key] : iDefault.ContainsKey(key) ? iDefault[key].ToString() : null;
+        if (RemoteSettings.HasKey(key) || defaultVal != null)
         {
-            string[] strVals = RemoteSettings.GetString(key).Split(',');
+            string[] strVals = RemoteSettings.GetString(key, defaultVal).Split(',');
             int[] iVals = new int[strVals.Length];
             for (int i = 0; i < iVals.Length; i++)
             {

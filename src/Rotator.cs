@@ -11,7 +11,7 @@ public class Rotator : ObjectController
     
     void Update()
     {
-        newRotationVec.z += speed;
+        newRotationVec.z += speed * Time.deltaTime * 60f;
         objTR.eulerAngles = newRotationVec;
     }
 }

@@ -86,7 +86,7 @@ public class SPlayerPrefs : ScriptableObject
 
     public static void SetFloat(string key, float value)
     {
-        PlayerPrefs.SetString(key, encrypt(value.ToString()));
+        PlayerPrefs.SetString(key, encrypt(value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         Save();
     }
 

@@ -16,6 +16,12 @@ public class ScreenShotScript : MonoBehaviour
         screenShot = new Texture2D((int)screenRes.x, (int)screenRes.y, TextureFormat.RGB24, false);
     }
 
+    void OnDestroy()
+    {
+        Destroy(rt);
+        Destroy(screenShot);
+    }
+
     public byte[] TakeScreenShot()
     {
         gCamera.fieldOfView = 40;

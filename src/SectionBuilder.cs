@@ -18,7 +18,7 @@ public class SectionBuilder : MonoBehaviour
 
     public void GenerateLvl()
     {
-        sectionClass = GetComponent<Section>();
+        sectionClass = new Section(section);
 
         int n = transform.childCount;
         for (int i = 0; i < n; i++)

@@ -20,7 +20,7 @@ public class Star : ObjectController
 
     void Update()
     {
-        newRotationVec.y += speed;
+        newRotationVec.y += speed * Time.deltaTime * 60f;
         tr.localEulerAngles = newRotationVec;
     }
 }

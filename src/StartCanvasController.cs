@@ -176,7 +176,7 @@ public class StartCanvasController : MonoBehaviour{
 		if (arr.Length >= 4) {
 				guns.guns[i].shootForce = int.Parse (arr [0]);
 				guns.guns[i].bullets = int.Parse (arr [1]);
-				guns.guns[i].shootSpeed = float.Parse(arr [2]);
+				guns.guns[i].shootSpeed = float.Parse(arr [2], System.Globalization.CultureInfo.InvariantCulture);
 				guns.guns[i].buyCost = int.Parse (arr [3]);
 			}
 	}

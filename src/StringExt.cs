@@ -173,7 +173,7 @@ public static class StringExt
         byte[] bytes = ue.GetBytes(strToEncrypt);
 
         // hash bytes
-        System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
+        using System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
         byte[] hashBytes = md5.ComputeHash(bytes);
 
         // Convert the hashed bytes to a string (base 16)

@@ -30,6 +30,7 @@ public class UIButton : Button
 
     bool buttonPressed;
     bool autoAnimChecking;
+    Coroutine autoAnimRoutine;
 
     protected override void Start()
     {
@@ -156,14 +157,14 @@ public class UIButton : Button
             // This guard keeps a second call from starting a duplicate loop.
             if (!autoAnimChecking)
             {
-                StartCoroutine(AutoAnim());
+                autoAnimRoutine = StartCoroutine(AutoAnim());
             }
         }
         else
         {
-            // Clearing the flag ends the running loop at its next while check.
+            // The running loop stops here, so a later start cannot find it still waiting.
             autoAnimChecking = false;
-            StopCoroutine(AutoAnim());
+            if (autoAnimRoutine != null) StopCoroutine(autoAnimRoutine);
             ReleaseObjects();
         }
     }

@@ -70,6 +70,29 @@ namespace Game.Tests
             Assert.Contains("text continueCostText: -50", App.Screen());
         }
 
+        // A revive before the first stone leaves one stone loop: stones keep at least 5 s apart.
+        [Fact]
+        public void AReviveKeepsASingleStoneLoop()
+        {
+            Play(false);
+            App.Run("tap", "wait 1");
+            Gc.GameOver();
+            App.Run("wait 1", "click ContinueController.Buy", "wait 0.5", "tap");
+            Gc.PlayerGun.rb.isKinematic = true;
+            var seen = new System.Collections.Generic.HashSet<int>();
+            var times = new System.Collections.Generic.List<float>();
+            for (int i = 0; i < 200; i++)
+            {
+                App.Run("wait 0.5");
+                foreach (Transform t in Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Stone")))
+                    if (seen.Add(t.GetInstanceID()))
+                        times.Add(Time.time);
+            }
+            Assert.Equal(GameController.GameState.Playing, Gc.gState);
+            Assert.True(times.Count >= 9);
+            Assert.All(times.Zip(times.Skip(1), (a, b) => b - a), gap => Assert.True(gap > 4.4f, gap.ToString()));
+        }
+
         [Fact]
         public void PickupsAddACoinRefillOrTopUpTheMagazineAndAJumperPushes()
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Player;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -21,6 +22,23 @@ namespace Game.Tests
             App.Boot(dir);
             App.Run("wait 6");
             Assert.Contains("text coinsAddText: 9000", App.Screen());
+        }
+
+        // On a phone whose numbers use a decimal comma, the gun settings and stored floats read as written.
+        [Fact]
+        public void NumbersReadTheSameUnderADecimalCommaLocale()
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                App.Fresh();
+                App.Run("wait 6");
+                Assert.Equal(0.3f, Assets.Shared<Guns>().guns[0].shootSpeed);
+                SPlayerPrefs.SetFloat("test_float", 1.5f);
+                Assert.Equal(1.5f, SPlayerPrefs.GetFloat("test_float"));
+            }
+            finally { CultureInfo.CurrentCulture = before; }
         }
     }
 }

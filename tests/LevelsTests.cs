@@ -89,8 +89,8 @@ namespace Game.Tests
         [InlineData("-1,-1,-1,-1", "active, locked, locked, locked", "-1,-1,-1,-1")]
         [InlineData("1,-1,-1,-1", "opened 1, active, locked, locked", "1,-1,-1,-1")]
         [InlineData("3,1,-1,-1", "opened 3, opened 1, active, locked", "3,1,-1,-1")]
-        // A level skipped before a finished one opens with no stars; the last level, once reached, shows as opened.
-        [InlineData("2,-1,1,-1", "opened 2, opened 0, opened 1, opened 0", "2,0,1,-1")]
+        // A level skipped before a finished one opens with no stars; the last level, once reached, is the active one.
+        [InlineData("2,-1,1,-1", "opened 2, opened 0, opened 1, active", "2,0,1,-1")]
         [InlineData("3,3,-1,2", "opened 3, opened 3, opened 0, opened 2", "3,3,0,2")]
         public void LevelListShowsActiveOpenedAndLockedLevels(string saved, string shown, string after)
         {

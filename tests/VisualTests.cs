@@ -185,11 +185,12 @@ namespace Game.Tests
             Near(new Vector3(0, 180, 0), flipper.transform.eulerAngles);
         }
 
-        // A mover steps speed/10 a frame, stops at +-range and sleeps there before turning back.
+        // A mover steps speed/10 each 1/60 s, stops at +-range and sleeps there before turning back.
         [Fact]
         public void MoverStaysInRangeAndSleepsAtEachEnd()
         {
             Bare();
+            EngineLoop.RunFrames(1);
             Mover mover = UnityEngine.Object.Instantiate(Assets.Shared<Maps>().mover_3);
             mover.Setup(-2f, 0.5f, 1f, -1);
             Transform tr = mover.transform.Find("tr");
@@ -199,6 +200,14 @@ namespace Game.Tests
             Assert.Equal(-1f, xs.Min());
             Assert.InRange(xs.SkipWhile(x => x < 1f).TakeWhile(x => x == 1f).Count(), 30, 32);
             Assert.InRange(xs.SkipWhile(x => x > -1f).TakeWhile(x => x == -1f).Count(), 30, 32);
+
+            // It moves by time, not by frame: frames of half the time move it half as far.
+            Time.timeScale = 0.5f;
+            Mover slow = UnityEngine.Object.Instantiate(Assets.Shared<Maps>().mover_3);
+            slow.Setup(-2f, 0.5f, 1f, -1);
+            Transform slowTr = slow.transform.Find("tr");
+            List<float> steps = Sample(2, () => slowTr.localPosition.x);
+            Assert.Equal(-0.1f, steps[1] - steps[0], 4);
         }
 
         [Fact]
