@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ELBELIA;
 using ELBELIA.AdsManagerSingleton;
+using ELBELIA.TimeManagerSingleton;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -161,6 +163,49 @@ namespace Game.Tests
             Assert.Empty(Shown());
             Assert.Empty(log);
             Assert.False(am.StartAdAtPlace("p_unknown"));
+        }
+
+        // A Google image or video that failed to load is asked for again, so a later check finds one.
+        [Fact]
+        public void AFailedGoogleAdIsLoadedAgain()
+        {
+            App.Fresh();
+            var google = new ELBELIA.AdsManagerSingleton.NetworkGoogle(new[] { new NetworkParams("image", new[] { "app", "unit-i" }), new NetworkParams("video", new[] { "app", "unit-v" }) });
+            google.ImageFailedToLoad(null, new GoogleMobileAds.Api.AdFailedToLoadEventArgs { Message = "no fill" });
+            google.VideoFailedToLoad(null, new GoogleMobileAds.Api.AdFailedToLoadEventArgs { Message = "no fill" });
+            Assert.True(google.IsAdAvailable("p_game_over", AdsManager.kAdsSettingsTypeImage));
+            Assert.True(google.IsAdAvailable("p_watch_video", AdsManager.kAdsSettingsTypeVideo));
+        }
+
+        // A destroyed extra instance of a singleton leaves the singleton in service.
+        [Fact]
+        public void ASingletonOutlivesADestroyedExtraInstance()
+        {
+            App.Fresh();
+            App.Run("wait 6");
+            UnityEngine.Object.Destroy(new GameObject("extra").AddComponent<TimeManager>().gameObject);
+            App.Run("wait 0.1");
+            Assert.True(Singleton<TimeManager>.Instance != null);
+        }
+
+        // Tracking reads its revenue multiplier with a dot decimal on any locale, and logs event values of any type.
+        [Fact]
+        public void TrackingReadsItsMultiplierOnAnyLocaleAndLogsEventValuesOfAnyType()
+        {
+            App.Fresh();
+            App.Run("wait 6");
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var unity = new NetworkUnity(new[] { new NetworkParams("tracking", new[] { "0.5" }) });
+                Assert.True(unity.TrackPurchase("coins_1", 2f, "USD"));
+                Assert.Equal("transaction coins_1 1 USD", UnityEngine.Analytics.Analytics.Recorded.Last());
+            }
+            finally { CultureInfo.CurrentCulture = before; }
+            var facebook = new NetworkFacebook(AdsManager.Instance.gameObject, new[] { new NetworkParams("tracking", new[] { "1" }) });
+            Assert.True(facebook.TrackEvent("level_done", new Dictionary<string, object> { { "stars", 3 } }));
+            Assert.Equal("level_done 0 {stars=3}", Facebook.Unity.FB.LoggedEvents.Last());
         }
 
         static NetworkRalnolor Happy(Dictionary<string, string> settings, params string[] items)

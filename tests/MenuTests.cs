@@ -247,6 +247,23 @@ namespace Game.Tests
             Assert.False(Tm.HasKey("k"));
         }
 
+        // With no time server the manager runs on device time after its timeout; after a sync its clock runs on
+        // from the server's time.
+        [Fact]
+        public void TimeManagerRunsOnDeviceTimeWithoutItsServerAndOnFromASyncWithIt()
+        {
+            App.Fresh();
+            App.Run("wait 3");
+            Assert.True(Tm.IsReady());
+            Assert.InRange(Tm.GetDifferenceTime(DateTime.UtcNow.AddSeconds(100)), 99, 101);
+
+            Tm.UpdateNow();
+            int now = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            typeof(TimeManager).GetMethod("ParseAndSaveServerTime", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Tm, new object[] { (now - 1000).ToString() });
+            System.Threading.Thread.Sleep(1100);
+            Assert.InRange(Tm.GetTime(), now - 999, now - 998);
+        }
+
         [Fact]
         public void SPlayerPrefsKeepValuesAndFallBackToDefaults()
         {

@@ -16,8 +16,8 @@ namespace ELBELIA
         {
             get
             {
-                // Once any instance is destroyed, this returns null for the rest of the session so
-                // that late callers during shutdown do not spawn a new object.
+                // Once the application quits, this returns null so that late callers during shutdown
+                // do not spawn a new object.
                 if (applicationIsQuitting)
                 {
                     return null;
@@ -42,10 +42,8 @@ namespace ELBELIA
 
         private static bool applicationIsQuitting = false;
 
-        void OnDestroy()
+        void OnApplicationQuit()
         {
-            // Destroying any instance, not only at quit, sets this flag permanently for every
-            // later access.
             applicationIsQuitting = true;
         }
     }

@@ -79,7 +79,7 @@ namespace ELBELIA
             
             if (parameters.Length > 1)
             {
-                _bannerReloadTime = float.Parse(parameters[1]);
+                _bannerReloadTime = float.Parse(parameters[1], System.Globalization.CultureInfo.InvariantCulture);
                 DebugLog("reload time:" + _bannerReloadTime + ", parameter: " + parameters[1]);
             }
             
@@ -95,6 +95,8 @@ namespace ELBELIA
             switch (adType)
             {
                 case "image":
+                    // A failed load leaves no image: ask for a new one, so a later check can find it.
+                    if (interstitialAd == null && !string.IsNullOrEmpty(_imagePlacementId)) InitImageWithUnitId(_imagePlacementId);
                     available = interstitialAd != null && _imageLoaded;
                     if (!available)
                     {
@@ -106,6 +108,7 @@ namespace ELBELIA
                     }
                     return available;
                 case "video":
+                    if (rewardedVideo == null && !string.IsNullOrEmpty(_videoPlacementId)) InitVideoWithUnitId(_videoPlacementId);
                     available = rewardedVideo != null && _videoLoaded;
                     if (!available)
                     {
@@ -395,7 +398,7 @@ namespace ELBELIA
         {
             if (parameters != null && parameters.Length > 0)
             {
-                _revenueMultiplier = float.Parse(parameters[0]);
+                _revenueMultiplier = float.Parse(parameters[0], System.Globalization.CultureInfo.InvariantCulture);
             }
                 
             DebugLog("Init Tracking, revenue multiplier: " + _revenueMultiplier);
@@ -441,7 +444,7 @@ namespace ELBELIA
 
                 foreach (KeyValuePair<string, object> entry in dic)
                 {
-                    dic2.Add(entry.Key, (string)entry.Value);
+                    dic2.Add(entry.Key, System.Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 
                 FB.LogAppEvent(eventKey, 0, dic);

@@ -118,6 +118,8 @@ namespace ELBELIA
             switch (adType)
             {
                 case "image":
+                    // A failed load leaves no image: ask for a new one, so a later check can find it.
+                    if (interstitialImage == null && !string.IsNullOrEmpty(_imageUnitId)) InitImageWithUnitId(_imageUnitId);
                     available = interstitialImage != null && interstitialImage.IsLoaded();
 
                     if (!available)
@@ -296,6 +298,10 @@ namespace ELBELIA
                 bannerView.OnAdLeavingApplication += BannerClicked;
 
             }
+            else
+            {
+                bannerView.SetPosition((_bannerPosition == 0) ? AdPosition.Top : AdPosition.Bottom);
+            }
             bannerView.LoadAd(CreateAdRequest());
 
         }
@@ -356,6 +362,7 @@ namespace ELBELIA
         public void VideoLoaded(object sender, EventArgs args)
         {
             DebugLog("Video loaded.");
+            tryReload = 1;
         }
 
         public void VideoFailedToLoad(object sender, AdFailedToLoadEventArgs args)
@@ -446,9 +453,9 @@ namespace ELBELIA
             }
             else
             {
+                _bannerLoaded = true;
                 if (bannerView != null && _bannerState == 0)
                 {
-                    _bannerLoaded = true;
                     
                     bannerView.Show();
                     _bannerState = (_bannerPosition == 0) ? 1 : -1;

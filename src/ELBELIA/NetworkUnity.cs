@@ -399,14 +399,14 @@ namespace ELBELIA
         }
 
         /// <summary>
-        /// An optional parameters[0] overrides the revenue multiplier; float.Parse uses the current
-        /// culture and throws on text it cannot parse.
+        /// An optional parameters[0] overrides the revenue multiplier, read with a dot decimal on any
+        /// locale; float.Parse throws on text it cannot parse.
         /// </summary>
         public override void InitTracking(string[] parameters)
         {
             if (parameters != null && parameters.Length > 0)
             {
-                _revenueMultiplier = float.Parse(parameters[0]);
+                _revenueMultiplier = float.Parse(parameters[0], System.Globalization.CultureInfo.InvariantCulture);
             }
             DebugLog("Init Tracking, revenue multiplier: " + _revenueMultiplier);
             Analytics.enabled = true;

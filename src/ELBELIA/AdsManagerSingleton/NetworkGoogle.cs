@@ -57,6 +57,8 @@ namespace ELBELIA.AdsManagerSingleton
 			switch (adType)
 			{
 			case AdsManager.kAdsSettingsTypeImage:
+				// A failed load leaves no image: ask for a new one, so a later check can find it.
+				if (interstitialImage == null && !string.IsNullOrEmpty(_imageUnitId)) InitImageWithUnitId(_imageUnitId);
 				isAvialable = interstitialImage != null && interstitialImage.IsLoaded();
 				if (!isAvialable)
 				{
@@ -68,6 +70,7 @@ namespace ELBELIA.AdsManagerSingleton
 				break;
 
 			case AdsManager.kAdsSettingsTypeVideo:
+				if (interstitialVideo == null && !string.IsNullOrEmpty(_videoUnitId)) InitVideoWithUnitId(_videoUnitId);
 				isAvialable = interstitialVideo != null && interstitialVideo.IsLoaded();
 				if (!isAvialable)
 				{

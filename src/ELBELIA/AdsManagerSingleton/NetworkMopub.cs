@@ -127,6 +127,7 @@ namespace ELBELIA.AdsManagerSingleton
 				AdBannerHidden();
 			}
 			bannerFailCounter--;
+			if (shownBannetId != null) MoPub.destroyBanner(shownBannetId);
 			shownBannetId = null;
 			if (bannerFailCounter >= 0)
 			{

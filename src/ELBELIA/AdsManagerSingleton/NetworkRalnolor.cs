@@ -165,7 +165,7 @@ namespace ELBELIA.AdsManagerSingleton
 
 				if (picUrl == null || hmItemId == null || !imageData.ContainsKey("action"))
 				{
-					return null;
+					continue;
 				}
 
 				bool isShowing = false;
@@ -185,7 +185,7 @@ namespace ELBELIA.AdsManagerSingleton
 
 				if (imageData.ContainsKey("places"))
 				{
-					string[] places = imageData["places"].Split(' ');
+					string[] places = imageData["places"].Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 					if (!FitPlusMinus(placeId, places))
 					{
 						DebugLog("placeId do not FitPlusMinus: " + placeId);
@@ -195,7 +195,7 @@ namespace ELBELIA.AdsManagerSingleton
 
 				if (imageData.ContainsKey("version"))
 				{
-					string[] versions = imageData["version"].Split(' ');
+					string[] versions = imageData["version"].Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 					if (!FitPlusMinus(version, versions))
 					{
 						DebugLog("version do not FitPlusMinus: " + version);
@@ -486,6 +486,7 @@ namespace ELBELIA.AdsManagerSingleton
 									newController.imageData = imageData;
 									newController.placeId = imageController.placeId;
 									newController.imageClosedCallback = HmItemClosed;
+									hmItems.Add(newController);
 								}
 								break;
 							}

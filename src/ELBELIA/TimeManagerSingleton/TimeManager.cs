@@ -26,11 +26,11 @@ namespace ELBELIA.TimeManagerSingleton
         private bool _timeManagerUpdated;
         private int _deviceTime;
         private int _serverTime;
-        private List<string> _delayedResetKeys;
+        private List<KeyValuePair<string, int>> _delayedResetKeys;
 
         private void Awake()
         {
-            _delayedResetKeys = new List<string>();
+            _delayedResetKeys = new List<KeyValuePair<string, int>>();
         }
 
         public void UpdateNow()
@@ -90,7 +90,7 @@ namespace ELBELIA.TimeManagerSingleton
             }
             else
             {
-                _delayedResetKeys.Add(key);
+                _delayedResetKeys.Add(new KeyValuePair<string, int>(key, timeCorrection));
             }
 
             SecurePlayerPrefs.Save();
@@ -176,7 +176,7 @@ namespace ELBELIA.TimeManagerSingleton
         {
             int unixGivenTime = UnixTimeStamp(dateToCheck);
             int localServerTime = TimeIntervalSince1970();
-            int serverCurTime = this._serverTime + (localServerTime - _deviceTime);
+            int serverCurTime = (_serverTimeIsValid ? this._serverTime : _deviceTime) + (localServerTime - _deviceTime);
             int delta = unixGivenTime - serverCurTime;
 
             return delta;
@@ -201,6 +201,7 @@ namespace ELBELIA.TimeManagerSingleton
         public bool serverTimeReady = false;
         public int serverTimeResult = 0;
         private bool _waitingForTimeGet = false;
+        private bool _waitingForSeasonsTimeGet = false;
 
         public int serverTime = 0;
 
@@ -208,7 +209,7 @@ namespace ELBELIA.TimeManagerSingleton
         {
             Log.Green("TM: Asking server for UTC time");
 
-            var www = new WWW(kServerAddress);
+            using var www = new WWW(kServerAddress);
             _waitingForTimeGet = true;
 
             while (!www.isDone && _waitingForTimeGet)
@@ -233,7 +234,8 @@ namespace ELBELIA.TimeManagerSingleton
             if (!serverTimeTryParseResult)
             {
                 Log.Green("TM: Error parsing server time, another try sheduled");
-                ReadServerTime();
+                // Tries go on only until the timeout has started the manager on device time.
+                if (!_timeManagerUpdated) ReadServerTime();
             }
             else
             {
@@ -277,8 +279,8 @@ namespace ELBELIA.TimeManagerSingleton
 
             for (int i = 0; i < _delayedResetKeys.Count; i++)
             {
-                string keyToUpdate = _delayedResetKeys[i];
-                this.ResetTimeStampForKey(keyToUpdate);
+                var keyToUpdate = _delayedResetKeys[i];
+                this.ResetTimeStampForKey(keyToUpdate.Key, keyToUpdate.Value);
             }
             this._delayedResetKeys.Clear();
 
@@ -311,15 +313,15 @@ namespace ELBELIA.TimeManagerSingleton
         {
             Log.Green("TM: Asking server for UTC time");
 
-            var www = new WWW(kServerAddress);
-            _waitingForTimeGet = true;
+            using var www = new WWW(kServerAddress);
+            _waitingForSeasonsTimeGet = true;
 
-            while (!www.isDone && _waitingForTimeGet)
+            while (!www.isDone && _waitingForSeasonsTimeGet)
             {
                 yield return new WaitForSeconds(.1f);
             }
 
-            if (_waitingForTimeGet)
+            if (_waitingForSeasonsTimeGet)
             {
                 ParseAndSaveServerTimeForSeasons(www.text);
             }
@@ -354,6 +356,7 @@ namespace ELBELIA.TimeManagerSingleton
                     OnTMServerForSeasonsUpdated(serverTimeResult);
 
                 CancelInvoke("OnServerTimeout");
+                this.InitTimeManagerWithServerTimeValue(serverTimeResult);
             }
         }
 
@@ -367,7 +370,7 @@ namespace ELBELIA.TimeManagerSingleton
                 return -1;
 
             if (this._serverTimeIsValid && this._serverTime > 0)
-                return this._serverTime;
+                return this._serverTime + (this.TimeIntervalSince1970() - _deviceTime);
 
             int curTime = this.TimeIntervalSince1970();
 
