@@ -122,7 +122,7 @@ public class ContinueController : MonoBehaviour
 
     public void ClosePressed()
     {
-        DisappearAndClose();
+        if (!TimeIsUP) DisappearAndClose();
     }
 
     public void Buy()
@@ -180,12 +180,16 @@ public class ContinueController : MonoBehaviour
 
     public void HomePressed()
     {
+        if (TimeIsUP) return;
+        TimeIsUP = true;
         closerImage.DOKill(false);
         StartCoroutine(Disappear(1));
     }
 
     public void RestartPressed()
     {
+        if (TimeIsUP) return;
+        TimeIsUP = true;
         closerImage.DOKill(false);
         StartCoroutine(Disappear(2));
     }

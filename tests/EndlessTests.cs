@@ -174,6 +174,20 @@ namespace Game.Tests
             Assert.True(Get<GameObject>(start, "bestScoreCap").activeSelf);
         }
 
+        // A second press while the panel leaves (or after its timer ran out) ends the run only once.
+        [Theory]
+        [InlineData("ClosePressed")]
+        [InlineData("HomePressed")]
+        public void ASecondPressOnTheLeavingPanelBanksTheCoinsOnce(string button)
+        {
+            Play(false);
+            App.Run("trigger Coin", "tap");
+            Gc.GameOver();
+            App.Run("wait 1", "click ContinueController." + button, "wait 0.2", "click ContinueController." + button, "wait 3");
+            Assert.Equal("Start", SceneManager.GetActiveScene().name);
+            Assert.Equal(10001, DataManager.instance.curCoins);
+        }
+
         [Fact]
         public void PanelTimerRestartAndHomeLeaveTheRun()
         {
