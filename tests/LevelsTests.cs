@@ -1,4 +1,4 @@
-// Levels mode (job 5): the level list, a level built from its map, the complete panel, saved stars and coins.
+// Levels mode: the level list, a level built from its map, the complete panel, saved stars and coins.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
