@@ -1188,9 +1188,7 @@ public class DataManager : MonoBehaviour
         eventParams ["fb_content_id"] = paramName;
         eventParams ["fb_success"] = "1";
         
-        string strEvent = eventStr;
-        Dictionary<string, object> eventP = eventParams;
-        FB.LogAppEvent (strEvent,null, eventP);           
+        FB.LogAppEvent (eventStr, null, eventParams);           
     }
 
     public string Encr (string str)
