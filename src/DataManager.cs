@@ -967,10 +967,10 @@ public class DataManager : MonoBehaviour
         NPBinding.NotificationService.CancelAllLocalNotification ();
     }
 
-    void ScheduleLocalNotification (long _fireAfterSec, string str)
+    void ScheduleLocalNotification (long _fireAfterSec, string message)
     {
         // Schedules one non-repeating notification at the current local time plus _fireAfterSec
-        // seconds. str is used as both the alert body and the Android title, and the user-info
+        // seconds. message is used as both the alert body and the Android title, and the user-info
         // dictionary is empty.
         IDictionary _userData = new Dictionary<string,string> ();
 
@@ -978,12 +978,12 @@ public class DataManager : MonoBehaviour
         _iOSProperties.HasAction = false;
 
         CrossPlatformNotification.AndroidSpecificProperties _androidProperties = new CrossPlatformNotification.AndroidSpecificProperties ();
-        _androidProperties.ContentTitle = str;
+        _androidProperties.ContentTitle = message;
         _androidProperties.TickerText = "ticker ticks over here";
         _androidProperties.LargeIcon = "48.png";
 
         CrossPlatformNotification _notif = new CrossPlatformNotification ();
-        _notif.AlertBody = str;
+        _notif.AlertBody = message;
         _notif.FireDate = DateTime.Now.AddSeconds (_fireAfterSec);
         _notif.RepeatInterval = eNotificationRepeatInterval.NONE;
         _notif.UserInfo = _userData;
@@ -1080,9 +1080,9 @@ public class DataManager : MonoBehaviour
         SecPlayerPrefs.SecurePlayerPrefs.DeleteAll ();
     }
 
-    public bool DMHasKey (string str)
+    public bool DMHasKey (string key)
     {
-        if (SPlayerPrefs.HasKey (str))
+        if (SPlayerPrefs.HasKey (key))
             return true;
         return false;
     }
@@ -1117,11 +1117,11 @@ public class DataManager : MonoBehaviour
         ReportScoreToGC ();
     }
 
-    public void UpdateBestScore (int cs)
+    public void UpdateBestScore (int score)
     {
-        // Stores cs as given, with no comparison against the current best, and raises
+        // Stores score as given, with no comparison against the current best, and raises
         // OnBestScoreChanged through the private setter.
-        bestScore = cs;
+        bestScore = score;
     }
 
     #endregion
@@ -1180,12 +1180,12 @@ public class DataManager : MonoBehaviour
         Facebook.Unity.FB.LogAppEvent (eventStr);
     }
 
-    public void LogEventWithParams (string eventStr, string paramName)
+    public void LogEventWithParams (string eventStr, string paramValue)
     {
         Dictionary<string, object> eventParams = new Dictionary<string, object> ();
         // Puts the value under "fb_content_id" with "fb_success" fixed to "1", and passes null as
         // the value to sum.
-        eventParams ["fb_content_id"] = paramName;
+        eventParams ["fb_content_id"] = paramValue;
         eventParams ["fb_success"] = "1";
         
         FB.LogAppEvent (eventStr, null, eventParams);           
