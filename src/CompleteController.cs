@@ -31,23 +31,23 @@ public class CompleteController : MonoBehaviour
         levelNumText.text = "" + (dm.curLvl + 1);
     }
 
-    public void Appear(int sC)
+    public void Appear(int starCount)
     {
         rt.DOAnchorPos(Vector2.zero, 0.5f, false).SetEase(Ease.OutBack).SetDelay(1);
 
-        for (int i = 0; i < sC; i++)
+        for (int i = 0; i < starCount; i++)
         {
             StartCoroutine(OpenStar(i));
         }
     }
 
-    IEnumerator Disappear(int s)
+    IEnumerator Disappear(int choice)
     {
         rt.DOAnchorPos(new Vector2(-2500, 0), 0.5f, false);
 
         yield return new WaitForSeconds(0.5f);
 
-        if (s == 1)
+        if (choice == 1)
         {
             CompleteToHome.Invoke();
         }
@@ -57,19 +57,19 @@ public class CompleteController : MonoBehaviour
         }
     }
 
-    IEnumerator OpenStar(int s)
+    IEnumerator OpenStar(int starIndex)
     {
-        yield return new WaitForSeconds(1.7f + 0.2f * s);
+        yield return new WaitForSeconds(1.7f + 0.2f * starIndex);
 
-        ac.PlayPickUPStar(s + 1);
+        ac.PlayPickUPStar(starIndex + 1);
 
-        stars[s].transform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
-        stars[s].sprite = starComplite;
-        stars[s].color = starCompliteColor;
+        stars[starIndex].transform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
+        stars[starIndex].sprite = starComplite;
+        stars[starIndex].color = starCompliteColor;
 
-        stars[s].SetNativeSize();
+        stars[starIndex].SetNativeSize();
 
-        stars[s].transform.DOScale(1, 0.5f).SetEase(Ease.OutBack);
+        stars[starIndex].transform.DOScale(1, 0.5f).SetEase(Ease.OutBack);
     }
 
 
