@@ -27,8 +27,8 @@ public class ContinueController : MonoBehaviour
 
     private bool TimeIsUP;
 
-    private int curCoins;
-    private int curCount;
+    private int sessionCoins;
+    private int appearCount;
 
     public static event Action ContinueRestart;
     public static event Action ContinueClosed;
@@ -52,11 +52,11 @@ public class ContinueController : MonoBehaviour
 
     public bool Appear(bool endless, int coins)
     {
-        curCount++;
-        curCoins = coins;
+        appearCount++;
+        sessionCoins = coins;
 
 
-        if (curCount > 1)
+        if (appearCount > 1)
         {
             Close();
             return false;
@@ -130,7 +130,7 @@ public class ContinueController : MonoBehaviour
         if (!TimeIsUP)
         {
             // continueCost is negative (Revive adds it to the coins): enough coins means at least its size.
-            if (dm.curCoins + curCoins >= -dm.continueCost)
+            if (dm.curCoins + sessionCoins >= -dm.continueCost)
             {
                 dm.LogEventWithParams(LogKeys.ContinueComplete, "COINS");
                 closerImage.DOKill(false);
@@ -194,12 +194,12 @@ public class ContinueController : MonoBehaviour
         StartCoroutine(Disappear(2));
     }
 
-    private IEnumerator Disappear(int s)
+    private IEnumerator Disappear(int choice)
     {
         rt.DOAnchorPos(new Vector2(-2500, 0), 0.5f, false);
         yield return new WaitForSeconds(0.5f);
         dm.LogEventWithParams(LogKeys.ContinueComplete, "NoCONTINUE");
-        if (s == 1)
+        if (choice == 1)
         {
             if (ContinueClosed != null)
             {
