@@ -158,31 +158,31 @@ public class ChestStarOpener : MonoBehaviour {
         if (rawVal == 2) {
 			List<string> availGuns = new List<string> ();
 			for (int i = 0; i < guns.guns.Length; i++) {
-				int globI = guns.guns [i].globalIndex;
-				string[] sG = RSettings.GetString (guns.guns [i].name + "_SKINS").Split (',');
+				int globalIndex = guns.guns [i].globalIndex;
+				string[] skinPrices = RSettings.GetString (guns.guns [i].name + "_SKINS").Split (',');
 				for (int j = 0; j < guns.guns [i].skins.Length; j++) {
-					if (sG [j].Contains ("coins") && DataManager.instance.GetGunSkin (globI, j) == 0)
+					if (skinPrices [j].Contains ("coins") && DataManager.instance.GetGunSkin (globalIndex, j) == 0)
 						availGuns.Add (i + "-" + j);
 				}
 			}
 			if (availGuns.Count > 0) {
 				giftState = 1;
-				int rI = UnityEngine.Random.Range (0, availGuns.Count);
-				int gI = int.Parse (availGuns [rI].Split ('-') [0]);
-				int sI = int.Parse (availGuns [rI].Split ('-') [1]);
-				Debug.Log (guns.guns [gI].name + "_" + guns.guns [gI].skins [sI].index);
-				gunMF.mesh = guns.guns [gI].mesh;
-				gunChestMat.mainTexture = guns.guns [gI].skins [sI].skin;
-				gunChestMat.SetTexture ("_ToonMask", guns.guns [gI].materialMask);
+				int randomIndex = UnityEngine.Random.Range (0, availGuns.Count);
+				int gunIndex = int.Parse (availGuns [randomIndex].Split ('-') [0]);
+				int skinIndex = int.Parse (availGuns [randomIndex].Split ('-') [1]);
+				Debug.Log (guns.guns [gunIndex].name + "_" + guns.guns [gunIndex].skins [skinIndex].index);
+				gunMF.mesh = guns.guns [gunIndex].mesh;
+				gunChestMat.mainTexture = guns.guns [gunIndex].skins [skinIndex].skin;
+				gunChestMat.SetTexture ("_ToonMask", guns.guns [gunIndex].materialMask);
 				sharingAddGO.gameObject.SetActive (false);
 				gunImg.gameObject.SetActive (true);
 				gunMF.transform.eulerAngles = Vector3.zero;
 				gunMF.transform.DORotate (new Vector3 (0, 360 * 5 + 25, 0), 4, RotateMode.LocalAxisAdd).SetEase (Ease.OutElastic, 1, 1);
 				gunChestMat.SetFloat ("_Fade", 1);
 				gunChestMat.DOFloat (0, "_Fade", 4);
-                DataManager.instance.SetGunSkin(guns.guns [gI].globalIndex, sI, 1);
-                AddToNotif(gI, sI);
-                DataManager.instance.tempGunOpen = gI;
+                DataManager.instance.SetGunSkin(guns.guns [gunIndex].globalIndex, skinIndex, 1);
+                AddToNotif(gunIndex, skinIndex);
+                DataManager.instance.tempGunOpen = gunIndex;
             }
 		}
 		if (giftState == 0) {
@@ -194,16 +194,16 @@ public class ChestStarOpener : MonoBehaviour {
 		}
     }
 
-	void AddToNotif(int gI, int sI)
+	void AddToNotif(int gunIndex, int skinIndex)
     {
-        string[] arr = DataManager.instance.gunsSkinsNotifs;
-        string[] arr2 = new string[arr.Length + 1];
-        for (int i = 0; i < arr.Length; i++)
+        string[] notifs = DataManager.instance.gunsSkinsNotifs;
+        string[] newNotifs = new string[notifs.Length + 1];
+        for (int i = 0; i < notifs.Length; i++)
         {
-            arr2[i] = arr[i];
+            newNotifs[i] = notifs[i];
         }
-        arr2[arr.Length] = gI + "-" + sI;
-        DataManager.instance.gunsSkinsNotifs = arr2;
+        newNotifs[notifs.Length] = gunIndex + "-" + skinIndex;
+        DataManager.instance.gunsSkinsNotifs = newNotifs;
         startCanvasController.UpdGunNotif();
     }
 }
