@@ -158,7 +158,7 @@ namespace ELBELIA
                     break;
                 case "banner":
                     
-                    _bannerPosition = 0;
+                    _bannerPosition = BannerPosition.top;
                     if (parameters != null && parameters.ContainsKey("am.kAdsSettingsPlacePosition"))
                     {
                         _bannerPosition = int.Parse(parameters["am.kAdsSettingsPlacePosition"]);
@@ -358,9 +358,9 @@ namespace ELBELIA
 
                     if (!_bannerCanceled && _bannerState == 0 && bannerAdView != null)
                     {
-                        double pos = (_bannerPosition == 0) ? 0 : AdUtility.convert(Screen.height) - 50;
+                        double pos = (_bannerPosition == BannerPosition.top) ? 0 : AdUtility.convert(Screen.height) - 50;
                         bannerAdView.Show(pos);
-                        _bannerState = (_bannerPosition == 0) ? 1 : -1;
+                        _bannerState = (_bannerPosition == BannerPosition.top) ? 1 : -1;
                         AdBannerShown(_bannerPosition);
                     }
                 

@@ -179,7 +179,7 @@ namespace ELBELIA
                     break;
                 case "banner":
                     
-                    _bannerPosition = 0;
+                    _bannerPosition = BannerPosition.top;
                     if (parameters != null && parameters.ContainsKey("am.kAdsSettingsPlacePosition"))
                     {
                         _bannerPosition = int.Parse(parameters["am.kAdsSettingsPlacePosition"]);
@@ -289,7 +289,7 @@ namespace ELBELIA
                     (
                         adUnitId,
                         AdSize.Banner,
-                        (_bannerPosition == 0) ? AdPosition.Top : AdPosition.Bottom
+                        (_bannerPosition == BannerPosition.top) ? AdPosition.Top : AdPosition.Bottom
                     );
                 bannerView.OnAdLoaded += BannerLoaded;
                 bannerView.OnAdFailedToLoad += BannerFailedToLoad;
@@ -300,7 +300,7 @@ namespace ELBELIA
             }
             else
             {
-                bannerView.SetPosition((_bannerPosition == 0) ? AdPosition.Top : AdPosition.Bottom);
+                bannerView.SetPosition((_bannerPosition == BannerPosition.top) ? AdPosition.Top : AdPosition.Bottom);
             }
             bannerView.LoadAd(CreateAdRequest());
 
@@ -458,7 +458,7 @@ namespace ELBELIA
                 {
                     
                     bannerView.Show();
-                    _bannerState = (_bannerPosition == 0) ? 1 : -1;
+                    _bannerState = (_bannerPosition == BannerPosition.top) ? 1 : -1;
                     
                     AdBannerShown(_bannerPosition);
                 }

@@ -265,7 +265,7 @@ namespace ELBELIA
                     case "banner":
                         // Position is always forced to 1 here, which makes ShowBanner record state
                         // -1.
-                        _bannerPosition = 1;
+                        _bannerPosition = BannerPosition.bottom;
                         DebugLog("Banner Show: " + _bannerPosition);
                         StartBanner();
                         break;
@@ -309,7 +309,7 @@ namespace ELBELIA
             // state unchanged.
             if (_bannerState == 0)
             {
-                _bannerState = _bannerPosition == 0 ? 1 : -1;
+                _bannerState = _bannerPosition == BannerPosition.top ? 1 : -1;
                 AdBannerShown(_bannerPosition);
             }
         }

@@ -117,7 +117,7 @@ namespace ELBELIA.AdsManagerSingleton
 				break;
 
 			case AdsManager.kAdsSettingsTypeBanner:
-				_bannerPosition = 0;
+				_bannerPosition = BannerPosition.top;
 				if (parameters != null && parameters.ContainsKey(AdsManager.kAdsSettingsPlacePosition))
 				{
 					_bannerPosition = int.Parse(parameters[AdsManager.kAdsSettingsPlacePosition]);
@@ -207,7 +207,7 @@ namespace ELBELIA.AdsManagerSingleton
 			if (bannerView == null)
 			{
 				// Create a banner.
-				bannerView = new GoogleMobileAds.Api.BannerView(adUnitId, GoogleMobileAds.Api.AdSize.Banner, _bannerPosition == 0 ? GoogleMobileAds.Api.AdPosition.TopLeft : GoogleMobileAds.Api.AdPosition.BottomLeft);
+				bannerView = new GoogleMobileAds.Api.BannerView(adUnitId, GoogleMobileAds.Api.AdSize.Banner, _bannerPosition == BannerPosition.top ? GoogleMobileAds.Api.AdPosition.TopLeft : GoogleMobileAds.Api.AdPosition.BottomLeft);
 
 				// Register for ad events.
 				bannerView.OnAdLoaded += BannerLoaded;
@@ -306,7 +306,7 @@ namespace ELBELIA.AdsManagerSingleton
 			{
 				// show banner
 				bannerView.Show();
-				_bannerState = (_bannerPosition == 0) ? 1 : -1;
+				_bannerState = (_bannerPosition == BannerPosition.top) ? 1 : -1;
 				AdBannerShown(_bannerPosition);
 			}
 		}

@@ -64,7 +64,7 @@ namespace ELBELIA.AdsManagerSingleton
 			switch (adType)
 			{
 			case AdsManager.kAdsSettingsTypeBanner:
-				_bannerPosition = 0;
+				_bannerPosition = BannerPosition.top;
 				if (parameters != null && parameters.ContainsKey(AdsManager.kAdsSettingsPlacePosition))
 				{
 					_bannerPosition = int.Parse(parameters[AdsManager.kAdsSettingsPlacePosition]);
@@ -72,7 +72,7 @@ namespace ELBELIA.AdsManagerSingleton
 				bannerFailCounter = 2;
 				shownBannetId = adUnitIds[UnityEngine.Random.Range(0, adUnitIds.Length)];
 				DebugLog("Banner Show: " + shownBannetId + ", position: " + _bannerPosition);
-				MoPub.createBanner(shownBannetId, _bannerPosition == 0 ? MoPubAdPosition.TopCenter : MoPubAdPosition.BottomCenter);
+				MoPub.createBanner(shownBannetId, _bannerPosition == BannerPosition.top ? MoPubAdPosition.TopCenter : MoPubAdPosition.BottomCenter);
 				break;
 			}
 			return isAdShouldBeShown;
@@ -103,7 +103,7 @@ namespace ELBELIA.AdsManagerSingleton
 				MoPub.destroyBanner(shownBannetId);
 				shownBannetId = adUnitIds[UnityEngine.Random.Range(0, adUnitIds.Length)];
 				DebugLog("UpdateBanner: " + shownBannetId + ", position: " + _bannerPosition);
-				MoPub.createBanner(shownBannetId, _bannerPosition == 0 ? MoPubAdPosition.TopCenter : MoPubAdPosition.BottomCenter);
+				MoPub.createBanner(shownBannetId, _bannerPosition == BannerPosition.top ? MoPubAdPosition.TopCenter : MoPubAdPosition.BottomCenter);
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace ELBELIA.AdsManagerSingleton
 			if (_bannerState == 0)
 			{
 				MoPub.showBanner(shownBannetId, true);
-				_bannerState = _bannerPosition == 0 ? 1 : -1;
+				_bannerState = _bannerPosition == BannerPosition.top ? 1 : -1;
 				AdBannerShown(_bannerPosition);
 			}
 		}
@@ -132,7 +132,7 @@ namespace ELBELIA.AdsManagerSingleton
 			if (bannerFailCounter >= 0)
 			{
 				shownBannetId = adUnitIds[UnityEngine.Random.Range(0, adUnitIds.Length)];
-				MoPub.createBanner(shownBannetId, _bannerPosition == 0 ? MoPubAdPosition.TopCenter : MoPubAdPosition.BottomCenter);
+				MoPub.createBanner(shownBannetId, _bannerPosition == BannerPosition.top ? MoPubAdPosition.TopCenter : MoPubAdPosition.BottomCenter);
 			}
 		}
 
