@@ -29,10 +29,10 @@ namespace ELBELIA.AdsManagerSingleton
 
 			foreach (string placeId in downloadForPlaceIds)
 			{
-				Dictionary<string,string> hmData = HasHmItemToShow(AdsManager.kAdsSettingsTypeImage, placeId, false);
-				if (hmData != null && !itemsToDownload.Contains(hmData))
+				Dictionary<string,string> hmItem = HasHmItemToShow(AdsManager.kAdsSettingsTypeImage, placeId, false);
+				if (hmItem != null && !itemsToDownload.Contains(hmItem))
 				{
-					itemsToDownload.Add(hmData);
+					itemsToDownload.Add(hmItem);
 				}
 			}
 
@@ -71,8 +71,7 @@ namespace ELBELIA.AdsManagerSingleton
 		{
 			for (int i = hmItems.Count - 1; i >= 0; i--)
 			{
-				var imageItem = hmItems[i];
-				imageItem.BtnClosePressed();
+				hmItems[i].BtnClosePressed();
 			}
 		}
 
@@ -354,12 +353,12 @@ namespace ELBELIA.AdsManagerSingleton
 					List<Dictionary<string,string>> hmImages = _hmData.ContainsKey("image") ? _hmData["image"] : null;
 					if (hmImages != null)
 					{
-						foreach (var imageData2 in hmImages)
+						foreach (var hmImage in hmImages)
 						{
-							string currentId = imageData2.ContainsKey("hmItemId") ? imageData2["hmItemId"] : null;
+							string currentId = hmImage.ContainsKey("hmItemId") ? hmImage["hmItemId"] : null;
 							if (hmItemId == currentId)
 							{
-								DownloadImage(imageData2);
+								DownloadImage(hmImage);
 								break;
 							}
 						}
@@ -476,8 +475,8 @@ namespace ELBELIA.AdsManagerSingleton
 					{
 						foreach (var imageData in hmImages)
 						{
-							string hmItemId2 = imageData.ContainsKey("hmItemId") ? imageData["hmItemId"] : null;
-							if (actionValue == hmItemId2)
+							string currentId = imageData.ContainsKey("hmItemId") ? imageData["hmItemId"] : null;
+							if (actionValue == currentId)
 							{
 								string imagePath = AdsManager.Instance.basePath + imageData["pic"];
 								HMImageController newController = HMImageController.ShowImage(imagePath);
