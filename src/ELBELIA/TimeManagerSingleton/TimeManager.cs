@@ -175,11 +175,10 @@ namespace ELBELIA.TimeManagerSingleton
         public int GetDifferenceTime(DateTime dateToCheck)
         {
             int unixGivenTime = UnixTimeStamp(dateToCheck);
-            int localServerTime = TimeIntervalSince1970();
-            int serverCurTime = (_serverTimeIsValid ? this._serverTime : _deviceTime) + (localServerTime - _deviceTime);
-            int delta = unixGivenTime - serverCurTime;
+            int deviceCurTime = TimeIntervalSince1970();
+            int serverCurTime = (_serverTimeIsValid ? this._serverTime : _deviceTime) + (deviceCurTime - _deviceTime);
 
-            return delta;
+            return unixGivenTime - serverCurTime;
         }
 
         #region Private Methods
@@ -229,9 +228,7 @@ namespace ELBELIA.TimeManagerSingleton
 
         void ParseAndSaveServerTime(string timeString)
         {
-            var serverTimeTryParseResult = int.TryParse(timeString, out serverTimeResult);
-
-            if (!serverTimeTryParseResult)
+            if (!int.TryParse(timeString, out serverTimeResult))
             {
                 Log.Green("TM: Error parsing server time, another try sheduled");
                 // Tries go on only until the timeout has started the manager on device time.
@@ -335,9 +332,7 @@ namespace ELBELIA.TimeManagerSingleton
         {
             timeTries++;
 
-            var serverTimeTryParseResult = int.TryParse(timeString, out serverTimeResult);
-
-            if (!serverTimeTryParseResult)
+            if (!int.TryParse(timeString, out serverTimeResult))
             {
                 if (timeTries < 5)
                     ReadServerTimeForSeasons();
@@ -391,8 +386,7 @@ namespace ELBELIA.TimeManagerSingleton
         {
             TimeSpan timeSpan = timeToConvert.Subtract(new DateTime(1970, 1, 1));
             double timestampSeconds = timeSpan.TotalSeconds;
-            int retval = Convert.ToInt32(timestampSeconds);
-            return retval;
+            return Convert.ToInt32(timestampSeconds);
         }
 
         int TimeIntervalSince1970()
