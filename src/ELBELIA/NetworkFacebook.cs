@@ -440,11 +440,11 @@ namespace ELBELIA
                 FB.LogAppEvent(eventKey);
             else
             {
-                Dictionary<string, string> dic2 = new Dictionary<string, string>();
+                Dictionary<string, string> stringParams = new Dictionary<string, string>();
 
                 foreach (KeyValuePair<string, object> entry in dic)
                 {
-                    dic2.Add(entry.Key, System.Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture));
+                    stringParams.Add(entry.Key, System.Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 
                 FB.LogAppEvent(eventKey, 0, dic);
