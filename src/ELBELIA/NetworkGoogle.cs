@@ -231,18 +231,18 @@ namespace ELBELIA
 
         private AdRequest CreateAdRequest()
         {
-            var adRequestBuilder = new AdRequest.Builder().Build();
+            var request = new AdRequest.Builder().Build();
 
             if (enableTestMode)
             {
-                adRequestBuilder.TestDevices.Add("YOUR_TEST_DEVICE_ID_1");
-                adRequestBuilder.TestDevices.Add("YOUR_TEST_DEVICE_ID_2");
-                adRequestBuilder.TestDevices.Add("YOUR_TEST_DEVICE_ID_3");
-                adRequestBuilder.TestDevices.Add("YOUR_TEST_DEVICE_ID_4");
-                adRequestBuilder.TestDevices.Add("YOUR_TEST_DEVICE_ID_5");
+                request.TestDevices.Add("YOUR_TEST_DEVICE_ID_1");
+                request.TestDevices.Add("YOUR_TEST_DEVICE_ID_2");
+                request.TestDevices.Add("YOUR_TEST_DEVICE_ID_3");
+                request.TestDevices.Add("YOUR_TEST_DEVICE_ID_4");
+                request.TestDevices.Add("YOUR_TEST_DEVICE_ID_5");
             }
 
-            return adRequestBuilder;
+            return request;
         }
         #endregion
 
@@ -323,9 +323,9 @@ namespace ELBELIA
         {
             DebugLog("Image failed to load: " + args.Message);
 
-            var temp = interstitialImage;
+            var imgInterstitial = interstitialImage;
             interstitialImage = null;
-            temp.Destroy();
+            imgInterstitial.Destroy();
         }
 
         public void ImageOpened(object sender, EventArgs args)
@@ -336,7 +336,7 @@ namespace ELBELIA
         public void ImageClosed(object sender, EventArgs args)
         {
             DebugLog("Image closed.");
-            var temp = interstitialImage;
+            var imgInterstitial = interstitialImage;
 
 
             if (startedPlaceId != null)
@@ -346,7 +346,7 @@ namespace ELBELIA
 
             InitImageWithUnitId(_imageUnitId);
 
-            temp.Destroy();
+            imgInterstitial.Destroy();
 
         }
 
