@@ -831,54 +831,54 @@ public class GameController : MonoBehaviour
                 else if (type == 4)
                 {
                     // Elements 4, 6 and 5 are read in that order and passed positionally.
-                    float extraFloat    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
-                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
-                    PlaceMoverInSection(movers2Obj, pos, rot, extraFloat, extraSleep, extraRange, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
+                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
+                    PlaceMoverInSection(movers2Obj, pos, rot, extraSpeed, extraRange, extraSleep, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 5)
                 {
-                    float extraFloat    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
-                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
-                    PlaceMoverInSection(movers3Obj, pos, rot, extraFloat, extraSleep, extraRange, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
+                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
+                    PlaceMoverInSection(movers3Obj, pos, rot, extraSpeed, extraRange, extraSleep, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 6)
                 {
-                    float extraFloat    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
-                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
-                    PlaceMoverInSection(movers4Obj, pos, rot, extraFloat, extraSleep, extraRange, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
+                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
+                    PlaceMoverInSection(movers4Obj, pos, rot, extraSpeed, extraRange, extraSleep, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 7)
                 {
-                    float extraFloat = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    PlaceRotatorInSection(rotators2Obj, pos, extraFloat, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    PlaceRotatorInSection(rotators2Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 8)
                 {
-                    float extraFloat = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    PlaceRotatorInSection(rotators3Obj, pos, extraFloat, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    PlaceRotatorInSection(rotators3Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 9)
                 {
-                    float extraFloat = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    PlaceRotatorInSection(rotators4Obj, pos, extraFloat, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    PlaceRotatorInSection(rotators4Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 10)
                 {
-                    float extraFloat = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    PlaceRotatorInSection(rotatorsTwo2Obj, pos, extraFloat, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    PlaceRotatorInSection(rotatorsTwo2Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 11)
                 {
-                    float extraFloat = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    PlaceRotatorInSection(rotatorsTwo3Obj, pos, extraFloat, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    PlaceRotatorInSection(rotatorsTwo3Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
                 else if (type == 12)
                 {
-                    float extraFloat = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    PlaceRotatorInSection(rotatorsTwo4Obj, pos, extraFloat, sectionsInWait[curSectionType - 1][rnd]);
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    PlaceRotatorInSection(rotatorsTwo4Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
             }
 
