@@ -166,7 +166,7 @@ public class GameController : MonoBehaviour
     /// Update copies timeD into Time.timeScale only when it differs from this cached value, so the
     /// inspector slider changes the time scale without writing it every frame.
     /// </summary>
-    private float TimeD = 1;
+    private float appliedTimeD = 1;
 
     private Gun mGun;
     private UIGameController gUI;
@@ -532,13 +532,13 @@ public class GameController : MonoBehaviour
         if (gunType == Guns.GunType.Undefined)
             gunType = (Guns.GunType)(dm.curSkin + 1);
 
-        int forIndex = (int)gunType - 1;
+        int gunIndex = (int)gunType - 1;
 
-        mGun = Instantiate(guns.guns[forIndex].gun);
-        mGun.bulletsMax = guns.guns[forIndex].bullets;
-        mGun.shootForce = guns.guns[forIndex].shootForce;
-        mGun.shotProps  = guns.guns[forIndex].shotVector;
-        mGun.shootSpeed = guns.guns[forIndex].shootSpeed;
+        mGun = Instantiate(guns.guns[gunIndex].gun);
+        mGun.bulletsMax = guns.guns[gunIndex].bullets;
+        mGun.shootForce = guns.guns[gunIndex].shootForce;
+        mGun.shotProps  = guns.guns[gunIndex].shotVector;
+        mGun.shootSpeed = guns.guns[gunIndex].shootSpeed;
         // Spawns at height 2, rotated -90 degrees on z, which is why displayed scores subtract 2.
         mGun.transform.position = new Vector3(0, 2, 0);
         mGun.transform.eulerAngles = new Vector3(0, 0, -90);
@@ -547,7 +547,7 @@ public class GameController : MonoBehaviour
         // least six entries; Vars later counts the array's full length.
         for (int i = 0; i < 6; i++)
         {
-            bolids[i] = Instantiate(guns.guns[forIndex].bolid);
+            bolids[i] = Instantiate(guns.guns[gunIndex].bolid);
         }
 
         // The copies are instantiated after the stats are set, so they carry the same values;
@@ -561,7 +561,7 @@ public class GameController : MonoBehaviour
         mGunCopyRTR = mGunCopyR.transform;
 
         // Gives the projection material this gun's shadow texture.
-        projMat.SetTexture("_ShadowTex", guns.guns[forIndex].shadow);
+        projMat.SetTexture("_ShadowTex", guns.guns[gunIndex].shadow);
     }
 
     /// <summary>
@@ -597,11 +597,11 @@ public class GameController : MonoBehaviour
         {
             for (int k = 0; k < 5; k++)
             {
-                GameObject newWall = Instantiate(sections.fronts.prefabs[i], transform);
-                newWall.transform.position = Vector3.zero;
-                newWall.transform.eulerAngles = new Vector3(0, 180, 0);
-                newWall.SetActive(false);
-                frontsInWait.Add(newWall.transform);
+                GameObject newFront = Instantiate(sections.fronts.prefabs[i], transform);
+                newFront.transform.position = Vector3.zero;
+                newFront.transform.eulerAngles = new Vector3(0, 180, 0);
+                newFront.SetActive(false);
+                frontsInWait.Add(newFront.transform);
             }
         }
 
@@ -687,9 +687,9 @@ public class GameController : MonoBehaviour
     /// Every pooled object starts as a hidden child at the origin, turned 180 degrees on y like the
     /// walls.
     /// </summary>
-    private ObjectController CreateNewObject(ObjectController obj)
+    private ObjectController CreateNewObject(ObjectController prefab)
     {
-        ObjectController newObj = Instantiate(obj, transform);
+        ObjectController newObj = Instantiate(prefab, transform);
         newObj.transform.position = Vector3.zero;
         newObj.transform.eulerAngles = new Vector3(0, 180, 0);
         newObj.gameObject.SetActive(false);
@@ -1096,10 +1096,10 @@ public class GameController : MonoBehaviour
 
     private void Update()
     {
-        if (TimeD != timeD)
+        if (appliedTimeD != timeD)
         {
-            TimeD   = timeD;
-            Time.timeScale  = TimeD;
+            appliedTimeD   = timeD;
+            Time.timeScale  = appliedTimeD;
         }
 
         // The scaled deltaTime is used, so the timeD slider also slows every cooldown.
@@ -1300,9 +1300,9 @@ public class GameController : MonoBehaviour
         yield return new WaitForSeconds(1.5f);
         if (dm.allLvls[dm.curLvl] <= stars)
         {
-            var temp = dm.allLvls;
-            temp[dm.curLvl] = stars;
-            dm.allLvls = temp;
+            var lvlStars = dm.allLvls;
+            lvlStars[dm.curLvl] = stars;
+            dm.allLvls = lvlStars;
             ParseManager.instance.UpdUserProgress();
         }
 
@@ -1490,7 +1490,7 @@ public class GameController : MonoBehaviour
     /// off and on re-enables it from scratch, and its x angle is the negated gun z rotation plus
     /// the spread.
     /// </summary>
-    private void MakeBolid(float vecAdd)
+    private void MakeBolid(float spreadAngle)
     {
         int index   = 0;
         for (int i = 0; i < bolidsCount; i++)
@@ -1504,7 +1504,7 @@ public class GameController : MonoBehaviour
 
         bolids[index].SetActive(false);
         bolids[index].SetActive(true);
-        bolids[index].transform.eulerAngles = new Vector3(-mGunTR.eulerAngles.z + vecAdd, 90, 0);
+        bolids[index].transform.eulerAngles = new Vector3(-mGunTR.eulerAngles.z + spreadAngle, 90, 0);
         bolids[index].transform.position    = mGun.gunPoint_2.position;
         bolidsTime[index] = globalGameTime;
     }
