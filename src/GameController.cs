@@ -466,7 +466,7 @@ public class GameController : MonoBehaviour
         }
 
         // Copies the settings value into the session field before the arena is chosen.
-        fallGameOver = (int)sections.fallGameOver;
+        fallGameOver = sections.fallGameOver;
         dm.curBestScore = false;
 
         ChooseArenaSetup();
@@ -1196,8 +1196,7 @@ public class GameController : MonoBehaviour
     {
         if (forCoins)
         {
-            int coinsRest = dm.continueCost;
-            coins += coinsRest;
+            coins += dm.continueCost;
 
             if (coins < 0)
             {
