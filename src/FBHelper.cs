@@ -193,8 +193,7 @@ public class FBHelper : MonoBehaviour {
 
     void CheckPermissions () {
 
-        AccessToken a = AccessToken.CurrentAccessToken;
-        foreach (string p in a.Permissions) {
+        foreach (string p in AccessToken.CurrentAccessToken.Permissions) {
             if (p == KEY_FB_PERMS_1) perms1Have = true;
             if (p == KEY_FB_PERMS_2) perms2Have = true;
             if (p == KEY_FB_PERMS_3) perms3Have = true;
