@@ -67,20 +67,20 @@ public class Gun : MonoBehaviour
         // The layer number picks the call, and unlisted layers are ignored.
         switch (other.gameObject.layer)
         {
-            case 8:
+            case Layers.Bullets:
                 gc.AddBullets(other.gameObject);
                 break;
-            case 9:
+            case Layers.Coins:
                 gc.PickCoin(other.gameObject);
                 break;
-            case 10:
+            case Layers.Jumper:
                 gc.PickJump(other.gameObject);
                 break;
-            case 13:
+            case Layers.Exit:
                 gc.MakeContact();
                 gc.NextLvl();
                 break;
-            case 14:
+            case Layers.Star:
                 gc.PickStar(other.gameObject);
                 break;
         }
