@@ -9,9 +9,7 @@ public class HMDeviceInfo : MonoBehaviour {
     
     public static float screenScaleFactor {
         get{
-            float _screenScaleFactor = 1.0f;
-            _screenScaleFactor = deviceInfo.CallStatic<float>("screenScaleFactor");
-            return _screenScaleFactor;
+            return deviceInfo.CallStatic<float>("screenScaleFactor");
         }
     }
     

@@ -5,7 +5,6 @@ using UnityEngine;
 /// </summary>
 public class HMNativeReviewRequest {
 	public static bool RequestReview() {
-		bool ret = false;
-        return ret;
+		return false;
 	}
 }

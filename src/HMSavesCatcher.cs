@@ -6,8 +6,7 @@ using UnityEngine;
 public class HMSavesCatcher {
 
     public static string GetSaves(){
-        string value = null;
-        return value;
+        return null;
     }
 
     public static void ResetSaves() {

@@ -5,7 +5,6 @@ using UnityEngine;
 /// </summary>
 public class HMScreenSafeArea {
     public static Rect GetScreenSafeRect(){
-        Rect r = new Rect(0, 0, 1, 1);
-        return r;
+        return new Rect(0, 0, 1, 1);
     }
 }
