@@ -16,7 +16,7 @@ public class GiraNotif : MonoBehaviour {
 
     [SerializeField]int cameraOffsetZ = 7;
 
-    float frustumWidth;
+    float frustumHalfWidth;
     float frustumHeight;
 
 
@@ -26,16 +26,14 @@ public class GiraNotif : MonoBehaviour {
     {
         ac = AudioController.instance;
         frustumHeight = 2.0f * cameraOffsetZ * Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        frustumWidth = frustumHeight * Camera.main.aspect/2f;
+        frustumHalfWidth = frustumHeight * Camera.main.aspect/2f;
 
         notifPos.z = cameraOffsetZ;
     }
 
     public void Appear(float percent)
     {
-        float posX = frustumWidth *2f * percent - frustumWidth;
-
-        notifPos.x = posX;
+        notifPos.x = frustumHalfWidth *2f * percent - frustumHalfWidth;
         notifPos.y = frustumHeight*0.7f;
         icon.transform.localPosition = notifPos;
         icon.color = Color.white;
