@@ -25,15 +25,15 @@ public class GlitchShake : MonoBehaviour {
         // Random idle of 0 to 3 s between bursts.
         yield return new WaitForSeconds(UnityEngine.Random.Range(0, 3f));
 
-        float rT = UnityEngine.Random.Range(0.07f, 0.15f);
+        float burstTime = UnityEngine.Random.Range(0.07f, 0.15f);
 
-        mat.DOFloat(UnityEngine.Random.Range(-0.1f, 0.1f), "_Glitch", rT);
+        mat.DOFloat(UnityEngine.Random.Range(-0.1f, 0.1f), "_Glitch", burstTime);
         // Range(0,3) with ints returns 0 to 2, so the texture jump happens in about two of every
         // three bursts.
         if (UnityEngine.Random.Range(0, 3) != 0)
-            mat.DOOffset(new Vector2(0, UnityEngine.Random.Range(-1f, 1f)), "_GlitchTex", rT);
+            mat.DOOffset(new Vector2(0, UnityEngine.Random.Range(-1f, 1f)), "_GlitchTex", burstTime);
 
-        yield return new WaitForSeconds(rT);
+        yield return new WaitForSeconds(burstTime);
         mat.DOFloat(0, "_Glitch", 0.1f);
         mat.DOOffset(Vector2.zero, "_GlitchTex", 0.1f);
 
