@@ -13,7 +13,7 @@ public class HorizontalScroll : MonoBehaviour {
         Idle, Dragging, Scrolling, Aligning
     }
 
-    private float deltaOffset = 1f, sbd = 0.6f, sba = 0.2f;
+    private float deltaOffset = 1f, speedBounceDrag = 0.6f, speedBounceAlign = 0.2f;
 
     private ScrollState scrollState;
 
@@ -121,7 +121,7 @@ public class HorizontalScroll : MonoBehaviour {
         SetScroll(ScrollState.Dragging);
         touchLocationIndex = locationIndex;
 
-        speedBounce = sbd;
+        speedBounce = speedBounceDrag;
     }
 
     private void MoveScrollBy(float offset) {
@@ -162,22 +162,22 @@ public class HorizontalScroll : MonoBehaviour {
     }
 
     
-    private void Drugging(Vector2 drg) {
-        curTouchPos.x = drg.x;
+    private void Drag(Vector2 touchPos) {
+        curTouchPos.x = touchPos.x;
         var scrollOffset = curTouchPos.x - lastTouchPos.x;
         MoveScrollBy(scrollOffset * deltaOffset);
 
         lastTouchPos = curTouchPos;
     }
 
-    private void StopDrugging() {
+    private void StopDragging() {
         scrollState = ScrollState.Aligning;
     }
-    private void StopDrugging(float delta) {
+    private void StopDragging(float delta) {
         scrollState = ScrollState.Aligning;
 
-        float fmod = (touchForce.x * touchForce.x + touchForce.y * touchForce.y);
-        if (fmod > 20f && locationIndex == touchLocationIndex) {
+        float forceSqrMagnitude = (touchForce.x * touchForce.x + touchForce.y * touchForce.y);
+        if (forceSqrMagnitude > 20f && locationIndex == touchLocationIndex) {
             if (touchForce.x > 0) {
                 if (locationIndex >= -(guns.Count-2)) {
                     locationIndex -= 1;
@@ -243,9 +243,8 @@ public class HorizontalScroll : MonoBehaviour {
                 }
                 break;
             case ScrollState.Aligning:
-                var remainOffset = -nodePointPos.x;
                     nodePointPos.x = horizontalOffset * locationIndex;
-                    speedBounce = sba;
+                    speedBounce = speedBounceAlign;
                     scrollState = ScrollState.Idle;
                 break;
             default:
