@@ -64,7 +64,6 @@ public class LevelGenerator : MonoBehaviour
 
     void CreateFloor(JSONNode floor)
     {
-        int id = 0;
         int coinId = 0;
 
         for (int y = 0; y < mapHeight; y++)
@@ -111,8 +110,6 @@ public class LevelGenerator : MonoBehaviour
                 {
                     giraOnLevel = true;
                 }
-                
-                id++;
             }
         }
     }
@@ -135,137 +132,137 @@ public class LevelGenerator : MonoBehaviour
             {
                 if (objectsNode[i]["properties"]["Distance"].AsInt == 2)
                 {
-                    Rotator obj2 = Instantiate(maps.rotator_2, this.transform);
-                    obj2.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj2.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj2.transform);
+                    Rotator rotator = Instantiate(maps.rotator_2, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 } else if (objectsNode[i]["properties"]["Distance"].AsInt == 3)
                 {
-                    Rotator obj2 = Instantiate(maps.rotator_3, this.transform);
-                    obj2.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj2.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj2.transform);
+                    Rotator rotator = Instantiate(maps.rotator_3, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 }
                 else if (objectsNode[i]["properties"]["Distance"].AsInt == 4)
                 {
-                    Rotator obj2 = Instantiate(maps.rotator_4, this.transform);
-                    obj2.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj2.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj2.transform);
+                    Rotator rotator = Instantiate(maps.rotator_4, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 }
                 else if (objectsNode[i]["properties"]["Distance"].AsInt == 5)
                 {
-                    Rotator obj2 = Instantiate(maps.rotator_5, this.transform);
-                    obj2.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj2.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj2.transform);
+                    Rotator rotator = Instantiate(maps.rotator_5, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 }
                 else if (objectsNode[i]["properties"]["Distance"].AsInt == 6)
                 {
-                    Rotator obj2 = Instantiate(maps.rotator_6, this.transform);
-                    obj2.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj2.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj2.transform);
+                    Rotator rotator = Instantiate(maps.rotator_6, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 }
             } else if (objName == "Rotator4")
             {
                  if (objectsNode[i]["properties"]["Distance"].AsInt == 2)
                  {
-                     Rotator obj4 = Instantiate(maps.rotator2_2, this.transform);
-                     obj4.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                     obj4.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                     levelObjects.Add(obj4.transform);
+                     Rotator rotator = Instantiate(maps.rotator2_2, this.transform);
+                     rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                     rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                     levelObjects.Add(rotator.transform);
                  } else if (objectsNode[i]["properties"]["Distance"].AsInt == 3)
                 {
-                     Rotator obj4 = Instantiate(maps.rotator2_3, this.transform);
-                     obj4.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                     obj4.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                     levelObjects.Add(obj4.transform);
+                     Rotator rotator = Instantiate(maps.rotator2_3, this.transform);
+                     rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                     rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                     levelObjects.Add(rotator.transform);
                 } else if (objectsNode[i]["properties"]["Distance"].AsInt == 4)
                 {
-                     Rotator obj4 = Instantiate(maps.rotator2_4, this.transform);
-                     obj4.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                     obj4.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                     levelObjects.Add(obj4.transform);
+                     Rotator rotator = Instantiate(maps.rotator2_4, this.transform);
+                     rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                     rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                     levelObjects.Add(rotator.transform);
                 }
                 else if (objectsNode[i]["properties"]["Distance"].AsInt == 5)
                 {
-                    Rotator obj4 = Instantiate(maps.rotator2_5, this.transform);
-                    obj4.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj4.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj4.transform);
+                    Rotator rotator = Instantiate(maps.rotator2_5, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 }
                 else if (objectsNode[i]["properties"]["Distance"].AsInt == 6)
                 {
-                    Rotator obj4 = Instantiate(maps.rotator2_6, this.transform);
-                    obj4.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj4.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    levelObjects.Add(obj4.transform);
+                    Rotator rotator = Instantiate(maps.rotator2_6, this.transform);
+                    rotator.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    rotator.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    levelObjects.Add(rotator.transform);
                 }
             }
             else if (objName == "Balka1")
             {
                 if (objectsNode[i]["properties"]["Distance"].AsInt == 2)
                 {
-                    Mover obj2 = Instantiate(maps.mover_2, this.transform);
-                    obj2.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj2.transform.eulerAngles = new Vector3(0, 0, objectsNode[i]["properties"]["Angle"].AsInt);
-                    obj2.range = objectsNode[i]["properties"]["Distance"].AsFloat;
-                    obj2.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    obj2.sleep = objectsNode[i]["properties"]["Sleep"].AsFloat;
-                    obj2.side = obj2.speed > 0 ? 1 : -1;
-                    obj2.speed = Mathf.Abs(obj2.speed);
-                    obj2.autoStart = true;
+                    Mover mover = Instantiate(maps.mover_2, this.transform);
+                    mover.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    mover.transform.eulerAngles = new Vector3(0, 0, objectsNode[i]["properties"]["Angle"].AsInt);
+                    mover.range = objectsNode[i]["properties"]["Distance"].AsFloat;
+                    mover.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    mover.sleep = objectsNode[i]["properties"]["Sleep"].AsFloat;
+                    mover.side = mover.speed > 0 ? 1 : -1;
+                    mover.speed = Mathf.Abs(mover.speed);
+                    mover.autoStart = true;
 
-                    levelObjects.Add(obj2.transform);
+                    levelObjects.Add(mover.transform);
                 } else if (objectsNode[i]["properties"]["Distance"].AsInt == 3)
                 {
-                    Mover obj3 = Instantiate(maps.mover_3, this.transform);
-                    obj3.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj3.transform.eulerAngles = new Vector3(0, 0, objectsNode[i]["properties"]["Angle"].AsInt);
-                    obj3.range = objectsNode[i]["properties"]["Distance"].AsFloat;
-                    obj3.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    obj3.sleep = objectsNode[i]["properties"]["Sleep"].AsFloat;
-                    obj3.side = obj3.speed > 0 ? 1 : -1;
-                    obj3.speed = Mathf.Abs(obj3.speed);
-                    obj3.autoStart = true;
+                    Mover mover = Instantiate(maps.mover_3, this.transform);
+                    mover.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    mover.transform.eulerAngles = new Vector3(0, 0, objectsNode[i]["properties"]["Angle"].AsInt);
+                    mover.range = objectsNode[i]["properties"]["Distance"].AsFloat;
+                    mover.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    mover.sleep = objectsNode[i]["properties"]["Sleep"].AsFloat;
+                    mover.side = mover.speed > 0 ? 1 : -1;
+                    mover.speed = Mathf.Abs(mover.speed);
+                    mover.autoStart = true;
 
-                    levelObjects.Add(obj3.transform);
+                    levelObjects.Add(mover.transform);
                 } else if (objectsNode[i]["properties"]["Distance"].AsInt == 4)
                 {
-                    Mover obj4 = Instantiate(maps.mover_4, this.transform);
-                    obj4.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
-                    obj4.transform.eulerAngles = new Vector3(0, 0, objectsNode[i]["properties"]["Angle"].AsInt);
-                    obj4.range = objectsNode[i]["properties"]["Distance"].AsFloat;
-                    obj4.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
-                    obj4.sleep = objectsNode[i]["properties"]["Sleep"].AsFloat;
-                    obj4.side = obj4.speed > 0 ? 1 : -1;
-                    obj4.speed = Mathf.Abs(obj4.speed);
-                    obj4.autoStart = true;
+                    Mover mover = Instantiate(maps.mover_4, this.transform);
+                    mover.transform.position = new Vector3(oPosX * GameScale - mapWidth / 2, -oPosY * GameScale + mapHeight, 4);
+                    mover.transform.eulerAngles = new Vector3(0, 0, objectsNode[i]["properties"]["Angle"].AsInt);
+                    mover.range = objectsNode[i]["properties"]["Distance"].AsFloat;
+                    mover.speed = objectsNode[i]["properties"]["Speed"].AsFloat;
+                    mover.sleep = objectsNode[i]["properties"]["Sleep"].AsFloat;
+                    mover.side = mover.speed > 0 ? 1 : -1;
+                    mover.speed = Mathf.Abs(mover.speed);
+                    mover.autoStart = true;
 
-                    levelObjects.Add(obj4.transform);
+                    levelObjects.Add(mover.transform);
                 }
             }
         }
     }
 
-    void CreateObj(int x, int y, ObjectController obj, Vector3 rot = new Vector3(), int z = 0)
+    void CreateObj(int x, int y, ObjectController prefab, Vector3 rot = new Vector3(), int z = 0)
     {
-        ObjectController o = Instantiate(obj, this.transform);
-        o.transform.position = new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, z);
-        o.transform.eulerAngles = rot;
-        levelObjects.Add(o.transform);
+        ObjectController placed = Instantiate(prefab, this.transform);
+        placed.transform.position = new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, z);
+        placed.transform.eulerAngles = rot;
+        levelObjects.Add(placed.transform);
     }
-    void CreateJumper(int x, int y, Jumper obj, Vector3 rot = new Vector3(), int z = 0)
+    void CreateJumper(int x, int y, Jumper prefab, Vector3 rot = new Vector3(), int z = 0)
     {
-        Jumper jump = Instantiate(obj, this.transform);
+        Jumper jump = Instantiate(prefab, this.transform);
         jump.index = jump.gameObject.GetInstanceID();
         jump.transform.position = new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, z);
         jump.transform.eulerAngles = rot;
         levelObjects.Add(jump.transform);
     }
 
-    void CreateCoin(int x, int y, int ci)
+    void CreateCoin(int x, int y, int coinIndex)
     {
         bool active = true;
 
@@ -273,7 +270,7 @@ public class LevelGenerator : MonoBehaviour
         {
             for (int i = 0; i < dm.lvlsCoins[curLvl].Count; i++)
             {
-                if (dm.lvlsCoins[curLvl][i] == ci)
+                if (dm.lvlsCoins[curLvl][i] == coinIndex)
                 {
                     active = false;
                     break;
@@ -284,7 +281,7 @@ public class LevelGenerator : MonoBehaviour
         if (active)
         {
             Coin coin = Instantiate(maps.coin, this.transform);
-            coin.coinIndex = ci;
+            coin.coinIndex = coinIndex;
             coin.transform.position = new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0);
             coin.SetRot(20 * x + 10 * -y);
             levelObjects.Add(coin.transform);
