@@ -31,9 +31,9 @@ public class LevelUI : MonoBehaviour {
 		
 	}
 
-    public void SetLvlNum(int lI) {
-        levelNum.text = string.Empty + lI;
-        this.levelNumber = lI;
+    public void SetLvlNum(int levelNumber) {
+        levelNum.text = string.Empty + levelNumber;
+        this.levelNumber = levelNumber;
     }
 
     public void ActivatedLvl() {
@@ -60,10 +60,10 @@ public class LevelUI : MonoBehaviour {
         this.levelNum.color = Color.white;
     }
 
-    public void OpenedLvl(int sI) {
+    public void OpenedLvl(int starsCount) {
         for (int i = 0; i < stars.Length; i++)
         {
-            if (i < sI) {
+            if (i < starsCount) {
                 stars[i].sprite = starSpriteActive;
             } else {
                 stars[i].sprite = starSpriteNormal;
