@@ -14,31 +14,31 @@ public class LevelUIController : MonoBehaviour {
 
     public void UpdateLvls() {
        dm = DataManager.instance;
-        List<int> arr = dm.allLvls;
+        List<int> levelStars = dm.allLvls;
         for (int i = 0; i < lvls.Length; i++)
         {
             lvls[i].SetLvlNum(i+1);
-            if (i >= arr.Count) arr.Add(-1);
-            if (i == 0 && arr[i] < 0) {
+            if (i >= levelStars.Count) levelStars.Add(-1);
+            if (i == 0 && levelStars[i] < 0) {
                 lvls[i].ActivatedLvl();
-            } else if (arr[i] < 0 && arr[i - 1] >= 0) {
-                if (i < arr.Count - 1) {
-                    if (arr[i + 1] >= 0) {
-                        arr[i] = 0;
-                        lvls[i].OpenedLvl(arr[i]);
+            } else if (levelStars[i] < 0 && levelStars[i - 1] >= 0) {
+                if (i < levelStars.Count - 1) {
+                    if (levelStars[i + 1] >= 0) {
+                        levelStars[i] = 0;
+                        lvls[i].OpenedLvl(levelStars[i]);
                     } else {
                         lvls[i].ActivatedLvl();
                     }
                 } else {
                     lvls[i].ActivatedLvl();
                 }
-            } else if (arr[i] >= 0) {
-                lvls[i].OpenedLvl(arr[i]);
+            } else if (levelStars[i] >= 0) {
+                lvls[i].OpenedLvl(levelStars[i]);
 
-            } else if (arr[i] < 0) {
+            } else if (levelStars[i] < 0) {
                 lvls[i].DiactivatedLvl();
             }
         }
-        dm.allLvls = arr;
+        dm.allLvls = levelStars;
     }
 }
