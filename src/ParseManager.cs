@@ -150,9 +150,9 @@ public class ParseManager : MonoBehaviour
                 if (!signUpTask.IsFaulted)
                 {
                     Log.Green("PM: Signed up as Anonymous user");
-                    var loginTask2 = ParseUser.LogInAsync(GetAnonUserName(), GetAnonUserPass());
-                    while (!loginTask2.IsCompleted) yield return null;
-                    if (!loginTask2.IsFaulted)
+                    var loginAfterSignUpTask = ParseUser.LogInAsync(GetAnonUserName(), GetAnonUserPass());
+                    while (!loginAfterSignUpTask.IsCompleted) yield return null;
+                    if (!loginAfterSignUpTask.IsFaulted)
                     {
                         Log.Green("PM: Logged as Anonymous user after signup");
                         _loggedAsAnon = true;
@@ -160,7 +160,7 @@ public class ParseManager : MonoBehaviour
                     }
                     else
                     {
-                        Debug.Log("PM: Cannot login with Anonymous user after signup,- " + loginTask2.Exception);
+                        Debug.Log("PM: Cannot login with Anonymous user after signup,- " + loginAfterSignUpTask.Exception);
                     }
                 }
                 else
@@ -458,18 +458,18 @@ public class ParseManager : MonoBehaviour
         }
     }
 
-    IEnumerator SaveUserRoutine(ParseUser obj)
+    IEnumerator SaveUserRoutine(ParseUser user)
     {
         bool updated = false;
 
-        if (obj == null)
+        if (user == null)
         {
             updated = true;
         }
 
         while (!updated)
         {
-            var saveTask = obj.SaveAsync().ContinueWith(t =>
+            var saveTask = user.SaveAsync().ContinueWith(t =>
             {
                 if (t.IsFaulted)
                 {
@@ -567,16 +567,16 @@ public class ParseManager : MonoBehaviour
     {
         while (_fetchingConfig)
         {
-            var t = ParseConfig.GetAsync();
-            while (!t.IsCompleted) yield return null;
+            var configTask = ParseConfig.GetAsync();
+            while (!configTask.IsCompleted) yield return null;
 
-            if (!t.IsFaulted)
+            if (!configTask.IsFaulted)
             {
                 _fetchingConfig = false;
 
                 Log.Green("PM: Game config object loaded");
 
-                config = t.Result;
+                config = configTask.Result;
                 _gotConfing = true;
                 UseConfig();
             }
