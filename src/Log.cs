@@ -2,47 +2,47 @@ using UnityEngine;
 
 public class Log : MonoBehaviour
 {
-	public static void Info(string x)
+	public static void Info(string message)
 	{
 	}
 
-	public static void Warning(string x)
+	public static void Warning(string message)
 	{
 	}
 
-	public static void Error(string x)
+	public static void Error(string message)
 	{
 	}
 
-	public static void Red(string x)
+	public static void Red(string message)
 	{
 	}
 
-	public static void Green(string x)
+	public static void Green(string message)
 	{
 	}
 
-	public static void Blue(string x)
+	public static void Blue(string message)
 	{
 	}
 
-	public static void Yellow(string x)
+	public static void Yellow(string message)
 	{
 	}
 
-	public static void White(string x)
+	public static void White(string message)
 	{
 	}
 
-	public static void Magenta(string x)
+	public static void Magenta(string message)
 	{
 	}
 
-	public static void Black(string x)
+	public static void Black(string message)
 	{
 	}
 
-	public static void WithSize(string x, int size)
+	public static void WithSize(string message, int size)
 	{
 	}
 }
