@@ -48,8 +48,7 @@ public class MembershipScript : MonoBehaviour
 #if UNITY_ANDROID && !UNITY_EDITOR
         storeString = string.Empty;
 #endif
-        string result = string.Format(SubscriptionText, storeString);
-        return result;
+        return string.Format(SubscriptionText, storeString);
     }
 
     private void Awake()
