@@ -29,7 +29,7 @@ public class ImageAnimScript : MonoBehaviour {
 	
 
     // The waits are ready before the first OnEnable, which alone starts the loop (OnEnable also runs
-    // before Start, so playing from both ran two loops at once).
+    // before Start, so playing from both would run two loops at once).
     private void Awake () {
         animSpeedWait = new WaitForSeconds(animSpeed);
         animDelayWait = new WaitForSeconds(animDelay);
