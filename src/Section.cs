@@ -53,11 +53,11 @@ public class Section
                 //if end wall
                 if (index == 1)
                 {
-                    Dictionary<int, object> dic1 = new Dictionary<int, object>();
-                    dic1.Add(1, 1);
-                    dic1.Add(3, new Vector3(0, 20 * x + 10 * -y, 0));
-                    dic1.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
-                    sectionObjects.Add(dic1);
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(1, 1);
+                    dic.Add(3, new Vector3(0, 20 * x + 10 * -y, 0));
+                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    sectionObjects.Add(dic);
                 }
                 else if (index == 6)
                 {
@@ -98,11 +98,11 @@ public class Section
                 else if (index == 21)
                 {
                     //Вбиває
-                    Dictionary<int, object> dic2 = new Dictionary<int, object>();
-                    dic2.Add(1, 14);
-                    dic2.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
-                    dic2.Add(3, new Vector3(0, 0, 0));
-                    sectionObjects.Add(dic2);
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(1, 14);
+                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
+                    dic.Add(3, new Vector3(0, 0, 0));
+                    sectionObjects.Add(dic);
                 }
                 else if (index == 23)
                 {
