@@ -51,60 +51,60 @@ public class Section
                 int index = floor[mapWidth * y + x].AsInt;
 
                 //if end wall
-                if (index == 1)
+                if (index == MapLayers.Coin)
                 {
                     Dictionary<int, object> dic = new Dictionary<int, object>();
-                    dic.Add(1, 1);
-                    dic.Add(3, new Vector3(0, 20 * x + 10 * -y, 0));
-                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    dic.Add(ObjectKey.index, ObjectIndex.coin);
+                    dic.Add(ObjectKey.rotation, new Vector3(0, 20 * x + 10 * -y, 0));
+                    dic.Add(ObjectKey.posXYZ, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
                     sectionObjects.Add(dic);
                 }
-                else if (index == 6)
-                {
-                    //ширення
-                    Dictionary<int, object> dic = new Dictionary<int, object>();
-                    dic.Add(1, 13);
-                    dic.Add(3, new Vector3(0, 0, 45));
-                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
-                    sectionObjects.Add(dic);
-                }
-                else if (index == 7)
+                else if (index == MapLayers.JumperToLeft)
                 {
                     //ширення
                     Dictionary<int, object> dic = new Dictionary<int, object>();
-                    dic.Add(1, 13);
-                    dic.Add(3, new Vector3(0, 0, -45));
-                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    dic.Add(ObjectKey.index, ObjectIndex.jumper);
+                    dic.Add(ObjectKey.rotation, new Vector3(0, 0, 45));
+                    dic.Add(ObjectKey.posXYZ, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
                     sectionObjects.Add(dic);
                 }
-                else if (index == 5)
+                else if (index == MapLayers.JumperToRight)
                 {
                     //ширення
                     Dictionary<int, object> dic = new Dictionary<int, object>();
-                    dic.Add(1, 13);
-                    dic.Add(3, new Vector3(0, 0, 0));
-                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    dic.Add(ObjectKey.index, ObjectIndex.jumper);
+                    dic.Add(ObjectKey.rotation, new Vector3(0, 0, -45));
+                    dic.Add(ObjectKey.posXYZ, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
                     sectionObjects.Add(dic);
                 }
-                else if (index == 3)
+                else if (index == MapLayers.JumperToUp)
+                {
+                    //ширення
+                    Dictionary<int, object> dic = new Dictionary<int, object>();
+                    dic.Add(ObjectKey.index, ObjectIndex.jumper);
+                    dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
+                    dic.Add(ObjectKey.posXYZ, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 0));
+                    sectionObjects.Add(dic);
+                }
+                else if (index == MapLayers.Balk)
                 {
                     //GameOver
                     Dictionary<int, object> dic = new Dictionary<int, object>();
-                    dic.Add(1, 15);
-                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 4));
-                    dic.Add(3, new Vector3(0, 0, 0));
+                    dic.Add(ObjectKey.index, ObjectIndex.balk);
+                    dic.Add(ObjectKey.posXYZ, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 4));
+                    dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
                     sectionObjects.Add(dic);
                 }
-                else if (index == 21)
+                else if (index == MapLayers.Flipper)
                 {
                     //Вбиває
                     Dictionary<int, object> dic = new Dictionary<int, object>();
-                    dic.Add(1, 14);
-                    dic.Add(2, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
-                    dic.Add(3, new Vector3(0, 0, 0));
+                    dic.Add(ObjectKey.index, ObjectIndex.fliper);
+                    dic.Add(ObjectKey.posXYZ, new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
+                    dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
                     sectionObjects.Add(dic);
                 }
-                else if (index == 23)
+                else if (index == MapLayers.BulletPos)
                 {
                     bulletPos.Add(new Vector3(x * GameScale - mapWidth / 2, -y * GameScale + mapHeight, 3));
                 }
@@ -129,30 +129,30 @@ public class Section
                     {
                         //Верх
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 7);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(3, new Vector3(0, 0, 0));
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.index, ObjectIndex.rotator_2);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
                         sectionObjects.Add(dic);
                     }
                     else if (Objects[i]["properties"]["Distance"].AsInt == 3)
                     {
                         //Низ
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 8);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(3, new Vector3(0, 0, 0));
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.index, ObjectIndex.rotator_3);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
                         sectionObjects.Add(dic);
                     }
                     else if (Objects[i]["properties"]["Distance"].AsInt == 4)
                     {
                         //Низ
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 9);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(3, new Vector3(0, 0, 0));
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.index, ObjectIndex.rotator_4);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
                         sectionObjects.Add(dic);
                     }
 
@@ -163,30 +163,30 @@ public class Section
                     {
                         //Верх
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 10);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
-                        dic.Add(3, new Vector3(0, 0, 0));
+                        dic.Add(ObjectKey.index, ObjectIndex.rotator2_2);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
                         sectionObjects.Add(dic);
                     }
                     else if (Objects[i]["properties"]["Distance"].AsInt == 3)
                     {
                         //Низ
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 11);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
-                        dic.Add(3, new Vector3(0, 0, 0));
+                        dic.Add(ObjectKey.index, ObjectIndex.rotator2_3);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
                         sectionObjects.Add(dic);
                     }
                     else if (Objects[i]["properties"]["Distance"].AsInt == 4)
                     {
                         //Верх
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 12);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
-                        dic.Add(3, new Vector3(0, 0, 0));
+                        dic.Add(ObjectKey.index, ObjectIndex.rotator2_4);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, 0));
                         sectionObjects.Add(dic);
                     }
 
@@ -196,36 +196,36 @@ public class Section
                     {
                         //Balka
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 4);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(3, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
-                        dic.Add(6, Objects[i]["properties"]["Distance"].AsFloat);
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
-                        dic.Add(5, Objects[i]["properties"]["Sleep"].AsFloat);
+                        dic.Add(ObjectKey.index, ObjectIndex.mover_2);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
+                        dic.Add(ObjectKey.range, Objects[i]["properties"]["Distance"].AsFloat);
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.sleep, Objects[i]["properties"]["Sleep"].AsFloat);
                         sectionObjects.Add(dic);
                     }
                     else if (Objects[i]["properties"]["Distance"].AsInt == 3)
                     {
                         //Balka
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 5);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(3, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
-                        dic.Add(6, Objects[i]["properties"]["Distance"].AsFloat);
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
-                        dic.Add(5, Objects[i]["properties"]["Sleep"].AsFloat);
+                        dic.Add(ObjectKey.index, ObjectIndex.mover_3);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
+                        dic.Add(ObjectKey.range, Objects[i]["properties"]["Distance"].AsFloat);
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.sleep, Objects[i]["properties"]["Sleep"].AsFloat);
                         sectionObjects.Add(dic);
                     }
                     else if (Objects[i]["properties"]["Distance"].AsInt == 4)
                     {
                         //Balka
                         Dictionary<int, object> dic = new Dictionary<int, object>();
-                        dic.Add(1, 6);
-                        dic.Add(2, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
-                        dic.Add(3, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
-                        dic.Add(6, Objects[i]["properties"]["Distance"].AsFloat);
-                        dic.Add(4, Objects[i]["properties"]["Speed"].AsFloat);
-                        dic.Add(5, Objects[i]["properties"]["Sleep"].AsFloat);
+                        dic.Add(ObjectKey.index, ObjectIndex.mover_4);
+                        dic.Add(ObjectKey.posXYZ, new Vector3(x_ * GameScale - mapWidth / 2, -y_ * GameScale + mapHeight, 4));
+                        dic.Add(ObjectKey.rotation, new Vector3(0, 0, Objects[i]["properties"]["Angle"].AsInt));
+                        dic.Add(ObjectKey.range, Objects[i]["properties"]["Distance"].AsFloat);
+                        dic.Add(ObjectKey.speed, Objects[i]["properties"]["Speed"].AsFloat);
+                        dic.Add(ObjectKey.sleep, Objects[i]["properties"]["Sleep"].AsFloat);
                         sectionObjects.Add(dic);
                     }
 
