@@ -90,36 +90,36 @@ public class SectionBuilder : MonoBehaviour
                 int index = floor[mapWidth * y + x].AsInt;
 
                 //if end wall
-                if (index == 1)
+                if (index == MapLayers.Coin)
                 {
                 }
                 //if Fall
-                else if (index == 6)
+                else if (index == MapLayers.JumperToLeft)
                 {
                 }
-                else if (index == 7)
+                else if (index == MapLayers.JumperToRight)
                 {
                 }
-                else if (index == 5)
+                else if (index == MapLayers.JumperToUp)
                 {
                 }
-                else if (index == 3)
+                else if (index == MapLayers.Balk)
                 {
                 }
-                else if (index == 8)
+                else if (index == MapLayers.Exit)
                 {
                 }
-                else if (index == 24)
+                else if (index == MapLayers.Star)
                 {
                 }
-                else if (index == 21)
+                else if (index == MapLayers.Flipper)
                 {
                 }
-                else if (index == 23)
+                else if (index == MapLayers.BulletPos)
                 {
                     CreateBulletPos(x, y);
                 }
-                else if (index == 4)
+                else if (index == MapLayers.DestroyBlock)
                 {
                 }
             }
