@@ -171,13 +171,13 @@ public class StartCanvasController : MonoBehaviour{
 		UpdGunSettings (10,dm.Stricker_GUN);
 		UpdGunSettings (11,dm.Blaster_GUN);
 	}
-	void UpdGunSettings(int i, string s){
-		string[] arr = s.Split (',');
-		if (arr.Length >= 4) {
-				guns.guns[i].shootForce = int.Parse (arr [0]);
-				guns.guns[i].bullets = int.Parse (arr [1]);
-				guns.guns[i].shootSpeed = float.Parse(arr [2], System.Globalization.CultureInfo.InvariantCulture);
-				guns.guns[i].buyCost = int.Parse (arr [3]);
+	void UpdGunSettings(int i, string settings){
+		string[] values = settings.Split (',');
+		if (values.Length >= 4) {
+				guns.guns[i].shootForce = int.Parse (values [0]);
+				guns.guns[i].bullets = int.Parse (values [1]);
+				guns.guns[i].shootSpeed = float.Parse(values [2], System.Globalization.CultureInfo.InvariantCulture);
+				guns.guns[i].buyCost = int.Parse (values [3]);
 			}
 	}
 	void OnEnable(){
@@ -590,12 +590,12 @@ public class StartCanvasController : MonoBehaviour{
 			ParseManager.instance.UpdUserProgress ();
 			DataManager.instance.LogEventWithParams (LogKeys.GunBuyComplete, curViewGun.ToString ());
 			SelectGun();
-			int amm = 0;
+			int ownedGuns = 0;
 			for(int i = 0; i< gunList.Count; i++)
 			{
-				amm += gunList[i];
+				ownedGuns += gunList[i];
 			}
-			if(amm == 2)
+			if(ownedGuns == 2)
 				dm.MakeNativeReview();
 		}else{
 			OpenCoins ();
@@ -658,13 +658,13 @@ public class StartCanvasController : MonoBehaviour{
 	}
 	public void MakeCoins(Vector3 pos){
 		Vector3 endScale = new Vector3 (1.1f, 1.1f, 1.1f);
-		Vector3 temp = Vector3.zero;
+		Vector3 offset = Vector3.zero;
 		for (int i = 0; i < 10; i++) {
 			GameObject newCoins = Instantiate (coinsIconPrefab,coinAddBtn.transform);
 			newCoins.transform.position = pos;
-			temp.x += Random.Range (-50.5f, 50.5f);
-			temp.y += Random.Range (-50.5f, 50.5f);
-			newCoins.transform.DOMove (pos+temp, 0.5f).SetEase (Ease.OutSine);
+			offset.x += Random.Range (-50.5f, 50.5f);
+			offset.y += Random.Range (-50.5f, 50.5f);
+			newCoins.transform.DOMove (pos+offset, 0.5f).SetEase (Ease.OutSine);
 			newCoins.transform.DOMove (coinAddIcon.transform.position, 0.5f).SetEase (Ease.InSine).SetDelay (0.5f+0.1f*i).OnComplete(
 				delegate {
 					Destroy(newCoins);
