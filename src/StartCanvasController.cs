@@ -133,7 +133,7 @@ public class StartCanvasController : MonoBehaviour{
 		StartCoroutine(UpdateCurScore());
 		UpdateCurScore ();
 		SwitchMain ();
-		Variables ();
+		RefreshGiftAndRewards ();
 		animController.PlayTag (UIAnimController.AnimNodeTag.Start);
 		gs.OpenSplash ();
 		UpdGunsSettings ();
@@ -194,10 +194,10 @@ public class StartCanvasController : MonoBehaviour{
 	}
 	void OnApplicationPause(bool pauseStatus){
 		if (!pauseStatus) {
-			Variables ();
+			RefreshGiftAndRewards ();
 		}
 	}
-	void Variables(){
+	void RefreshGiftAndRewards(){
 		if (TimeManager.Instance.HasKey (DefaultSettings.KEY_NONGAME_LOOTBOX_FREE_TIME)) {		
 		timeToGift = TimeManager.Instance.FireTimeWithTimeInterval (DefaultSettings.giftFreeTime, DefaultSettings.KEY_NONGAME_LOOTBOX_FREE_TIME);
 			if (timeToGift <= 0)

@@ -35,7 +35,7 @@ public class UIButton : Button
     protected override void Start()
     {
         base.Start();
-        Variables();
+        CaptureRestPositions();
     }
 
     protected override void OnEnable()
@@ -51,7 +51,7 @@ public class UIButton : Button
         }
     }
 
-    void Variables()
+    void CaptureRestPositions()
     {
         if (animIfDisabled)
         {
