@@ -18,7 +18,7 @@ public class TutorController : MonoBehaviour
     /// <summary>
     /// Seconds since the last tap; the prompt cannot reopen until 0.3 s have passed.
     /// </summary>
-    private float t;
+    private float timeSinceTap;
     private bool tutorBegin = false;
     
     public void OnEnable()
@@ -65,7 +65,7 @@ public class TutorController : MonoBehaviour
     public void TutorPressed()
     {
         GameController.instance.TutorShoot();
-        t = 0;
+        timeSinceTap = 0;
         if (tutorBegin)
         {
             tutorTaps++;
@@ -80,8 +80,8 @@ public class TutorController : MonoBehaviour
 
     private void Update()
     {
-        t += Time.deltaTime;
-        if(tutorBegin && t > 0.3f)
+        timeSinceTap += Time.deltaTime;
+        if(tutorBegin && timeSinceTap > 0.3f)
         {
             // eulerAngles.z lies in 0–360, so this is 270 ± 20 degrees; the wider 225–315 band
             // closes the prompt, and outside it nothing changes.
