@@ -19,12 +19,12 @@ public class ScrollBtnScript : MonoBehaviour, IPointerDownHandler, IPointerUpHan
     }
     
 
-    public void OnPointerDown(PointerEventData evd)
+    public void OnPointerDown(PointerEventData eventData)
     {
         PressObjects();
     }
 
-    public void OnPointerUp(PointerEventData evd)
+    public void OnPointerUp(PointerEventData eventData)
     {
         ReleaseObjects();
     }
