@@ -38,8 +38,7 @@ public class ScreenShotScript : MonoBehaviour
 
         gCamera.fieldOfView = 60;
 
-        var bytes = screenShot.EncodeToPNG();
-        return bytes;
+        return screenShot.EncodeToPNG();
     }
 
     public void OnlyTakeScreenShot()
