@@ -68,7 +68,7 @@ public static class StringExt
 
     public static float ToFloat(this string value)
     {
-        int fractionZerosCount = 0; //digit after ','
+        int fractionDivisor = 0; //digit after ','
         float res = 0;
         int signOrDigit = 0;
 
@@ -83,19 +83,19 @@ public static class StringExt
             {
                 if (c == ',' || c == '.')
                 {
-                    if (fractionZerosCount == 0)
+                    if (fractionDivisor == 0)
                     {
-                        fractionZerosCount = 10;
+                        fractionDivisor = 10;
                         continue;
                     }
                 }
 
                 if (c >= '0' && c <= '9')
                 {
-                    if (fractionZerosCount > 0)
+                    if (fractionDivisor > 0)
                     {
-                        res += ((float)(c - '0')) / fractionZerosCount;
-                        fractionZerosCount *= 10;
+                        res += ((float)(c - '0')) / fractionDivisor;
+                        fractionDivisor *= 10;
                     }
                     else
                     {
