@@ -32,8 +32,7 @@ public class SPlayerPrefs : ScriptableObject
 
         try
         {
-            string result = decrypt(PlayerPrefs.GetString(key));
-            return result;
+            return decrypt(PlayerPrefs.GetString(key));
         }
         catch (Exception ex)
         {
@@ -66,8 +65,7 @@ public class SPlayerPrefs : ScriptableObject
         try
         {
             string result = decrypt(PlayerPrefs.GetString(key));
-            int value = int.Parse(result);
-            return value;
+            return int.Parse(result);
         }
         catch (Exception ex)
         {
@@ -99,10 +97,8 @@ public class SPlayerPrefs : ScriptableObject
 
         try
         {
-            string toDecrypt = PlayerPrefs.GetString(key);
-            string result = decrypt(toDecrypt);
-            float value = float.Parse(result, System.Globalization.CultureInfo.InvariantCulture);
-            return value;
+            string result = decrypt(PlayerPrefs.GetString(key));
+            return float.Parse(result, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (Exception ex)
         {
@@ -140,8 +136,7 @@ public class SPlayerPrefs : ScriptableObject
         try
         {
             string result = decrypt(PlayerPrefs.GetString(key));
-            bool value = bool.Parse(result);
-            return value;
+            return bool.Parse(result);
         }
         catch (Exception ex)
         {
@@ -220,8 +215,7 @@ public class SPlayerPrefs : ScriptableObject
 
         try
         {
-            string toDecrypt = PlayerPrefs.GetString(key);
-            string value = decrypt(toDecrypt);
+            string value = decrypt(PlayerPrefs.GetString(key));
             List<List<int>> result = new List<List<int>>();
             string[] strings = (value != string.Empty) ? value.Split('|') : new string[0];
             for (int i = 0; i < strings.Length; i++)
@@ -267,20 +261,17 @@ public class SPlayerPrefs : ScriptableObject
     {
         if (!HasKey(key))
         {
-            string[] result = defaultValue.Split(',');
-            return result;
+            return defaultValue.Split(',');
         }
 
         try
         {
             string value = decrypt(PlayerPrefs.GetString(key));
-            string[] result = value.Split(',');
-            return result;
+            return value.Split(',');
         }
         catch (Exception ex)
         {
-            string[] result = defaultValue.Split(',');
-            return result;
+            return defaultValue.Split(',');
         }
     }
 
@@ -383,10 +374,8 @@ public class SPlayerPrefs : ScriptableObject
         //Decrypt bytes
         byte[] result = cryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
 
-        string resultString = Encoding.Unicode.GetString(result);
-
         //Decrypt string to original view
-        return resultString;
+        return Encoding.Unicode.GetString(result);
     }
 
     #endregion
