@@ -200,14 +200,14 @@ public class SPlayerPrefs : ScriptableObject
             string[] strings = (defaultValue != string.Empty) ? defaultValue.Split('|') : new string[0];
             for (int i = 0; i < strings.Length; i++)
             {
-                List<int> temp = new List<int>();
+                List<int> row = new List<int>();
                 string[] subStrings = (strings[i] != string.Empty) ? strings[i].Split(',') : new string[0];
                 for (int j = 0; j < subStrings.Length; j++)
                 {
-                    temp.Add(int.Parse(subStrings[j]));
+                    row.Add(int.Parse(subStrings[j]));
                 }
 
-                result.Add(temp);
+                result.Add(row);
             }
 
             return result;
@@ -220,14 +220,14 @@ public class SPlayerPrefs : ScriptableObject
             string[] strings = (value != string.Empty) ? value.Split('|') : new string[0];
             for (int i = 0; i < strings.Length; i++)
             {
-                List<int> temp = new List<int>();
+                List<int> row = new List<int>();
                 string[] subStrings = (strings[i] != string.Empty) ? strings[i].Split(',') : new string[0];
                 for (int j = 0; j < subStrings.Length; j++)
                 {
-                    temp.Add(int.Parse(subStrings[j]));
+                    row.Add(int.Parse(subStrings[j]));
                 }
 
-                result.Add(temp);
+                result.Add(row);
             }
 
             return result;
@@ -238,14 +238,14 @@ public class SPlayerPrefs : ScriptableObject
             string[] strings = (defaultValue != string.Empty) ? defaultValue.Split('|') : new string[0];
             for (int i = 0; i < strings.Length; i++)
             {
-                List<int> temp = new List<int>();
+                List<int> row = new List<int>();
                 string[] subStrings = (strings[i] != string.Empty) ? strings[i].Split(',') : new string[0];
                 for (int j = 0; j < subStrings.Length; j++)
                 {
-                    temp.Add(int.Parse(subStrings[j]));
+                    row.Add(int.Parse(subStrings[j]));
                 }
 
-                result.Add(temp);
+                result.Add(row);
             }
 
             return result;
@@ -340,7 +340,7 @@ public class SPlayerPrefs : ScriptableObject
         PlayerPrefs.Save();
     }
 
-    private void OnApplicationPause(bool pauseS)
+    private void OnApplicationPause(bool pauseStatus)
     {
         PlayerPrefs.Save();
     }
