@@ -817,67 +817,67 @@ public class GameController : MonoBehaviour
                 // Each entry is an object array: element 1 is the type code, 2 the position
                 // relative to the section base, 3 the rotation, and 4 to 6 the extras read by
                 // movers and rotators; the Place methods add wallsMax to the y.
-                int type        = (int)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][1];
-                Vector3 pos     = (Vector3)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][2];
-                Vector3 rot     = (Vector3)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][3];
-                if (type == 1)                      // Coin
+                int type        = (int)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.index];
+                Vector3 pos     = (Vector3)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.posXYZ];
+                Vector3 rot     = (Vector3)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.rotation];
+                if (type == ObjectIndex.coin)
                     PlaceCoinInSection(pos, rot, sectionsInWait[curSectionType - 1][rnd]);
-                else if (type == 15)                // Balk
+                else if (type == ObjectIndex.balk)
                     PlaceBalkInSection(pos, sectionsInWait[curSectionType - 1][rnd]);
-                else if (type == 13)                // Jumper
+                else if (type == ObjectIndex.jumper)
                     PlaceJumperInSection(pos, rot, sectionsInWait[curSectionType - 1][rnd]);
-                else if (type == 14)                // Flipper
+                else if (type == ObjectIndex.fliper)
                     PlaceFliperInSection(pos, sectionsInWait[curSectionType - 1][rnd]);
-                else if (type == 4)
+                else if (type == ObjectIndex.mover_2)
                 {
                     // Elements 4, 6 and 5 are read in that order and passed positionally.
-                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
-                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
+                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
+                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.range];
+                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.sleep];
                     PlaceMoverInSection(movers2Obj, pos, rot, extraSpeed, extraRange, extraSleep, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 5)
+                else if (type == ObjectIndex.mover_3)
                 {
-                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
-                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
+                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
+                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.range];
+                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.sleep];
                     PlaceMoverInSection(movers3Obj, pos, rot, extraSpeed, extraRange, extraSleep, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 6)
+                else if (type == ObjectIndex.mover_4)
                 {
-                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
-                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][6];
-                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][5];
+                    float extraSpeed    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
+                    float extraRange    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.range];
+                    float extraSleep    = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.sleep];
                     PlaceMoverInSection(movers4Obj, pos, rot, extraSpeed, extraRange, extraSleep, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 7)
+                else if (type == ObjectIndex.rotator_2)
                 {
-                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
                     PlaceRotatorInSection(rotators2Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 8)
+                else if (type == ObjectIndex.rotator_3)
                 {
-                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
                     PlaceRotatorInSection(rotators3Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 9)
+                else if (type == ObjectIndex.rotator_4)
                 {
-                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
                     PlaceRotatorInSection(rotators4Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 10)
+                else if (type == ObjectIndex.rotator2_2)
                 {
-                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
                     PlaceRotatorInSection(rotatorsTwo2Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 11)
+                else if (type == ObjectIndex.rotator2_3)
                 {
-                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
                     PlaceRotatorInSection(rotatorsTwo3Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
-                else if (type == 12)
+                else if (type == ObjectIndex.rotator2_4)
                 {
-                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][4];
+                    float extraSpeed = (float)sectionsInWait[curSectionType - 1][rnd].sectionObjects[i][ObjectKey.speed];
                     PlaceRotatorInSection(rotatorsTwo4Obj, pos, extraSpeed, sectionsInWait[curSectionType - 1][rnd]);
                 }
             }
